@@ -1,0 +1,36 @@
+using System;
+using Android.Content;
+using AndroidX.Work;
+using com.bralavel.mobile.shared;
+
+namespace BralaVel
+{
+    /// <summary>
+    /// Weekly job that trims the local database.
+    /// </summary>
+    public class BackgroundDatabaseCleanupWorker : Worker
+    {
+        public const short MinimumIntervalInMinutes = 7 * (24 * 60); // Roughly a week in minutes
+
+        public BackgroundDatabaseCleanupWorker(Context context, WorkerParameters workerParameters) : base(context, workerParameters)
+        {
+        }
+
+        public override ListenableWorker.Result DoWork()
+        {
+            try
+            {
+                // Passes a window of 7 × 24 × 60 = 10080 minutes, one week, matching the schedule
+                // interval; expensed clock entries are not exempted.
+                DatabaseHelper.Vacuum(TimeSpan.FromMinutes(7 * (24 * 60)), exemptExpensedClockEntries: false); // Be sure to reclaim unused space from database to help keep it lean.
+            }
+            catch (Exception)
+            {
+                return Result.InvokeFailure();
+            }
+
+            return Result.InvokeSuccess();
+        }
+    }
+
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace com.bralavel.mobile.shared
+{
+    static class LambdaExtensions
+    {
+        internal static void With<T>(this T _object, Action<T> _action) 
+        {
+            _action(_object);
+        }
+    }
+}
