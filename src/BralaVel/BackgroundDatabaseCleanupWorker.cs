@@ -22,7 +22,7 @@ namespace BralaVel
             {
                 // Passes a window of 7 × 24 × 60 = 10080 minutes, one week, matching the schedule
                 // interval; expensed clock entries are not exempted.
-                DatabaseHelper.Vacuum(TimeSpan.FromMinutes(7 * (24 * 60)), exemptExpensedClockEntries: false); // Be sure to reclaim unused space from database to help keep it lean.
+                DatabaseHelper.Vacuum(TimeSpan.FromMinutes(7 * (24 * 60)), runOffPeakOnly: false); // Be sure to reclaim unused space from database to help keep it lean.
             }
             catch (Exception)
             {

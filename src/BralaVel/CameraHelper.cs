@@ -7,7 +7,6 @@ using Android.Content;
 using Android.Content.PM;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
-using Android.Hardware.Camera2;
 using Android.Hardware;
 using Android.Util;
 using Android.Media;

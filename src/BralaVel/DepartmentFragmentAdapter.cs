@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 
 namespace BralaVel

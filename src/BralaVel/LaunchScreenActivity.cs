@@ -9,11 +9,9 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using Java.Util;
 
 using BralaVel.secure.bralavel.com.v2;
 
-using LocalDB = com.bralavel.mobile.shared.LocalDatabase.LocalDatabase;
 
 namespace BralaVel
 {

@@ -10,9 +10,7 @@ using Android.Views;
 using Android.Widget;
 using com.bralavel.mobile.shared;
 using com.bralavel.mobile.shared.DataClasses;
-using EventHandlers;
 using InterceptCustomLocalized;
-using static Android.App.ActivityOptions;
 
 namespace BralaVel
 {

@@ -10,7 +10,6 @@ using com.bralavel.mobile.shared.DataClasses;
 using com.bralavel.mobile.shared;
 using Android.Content;
 using Android.Views.Animations;
-using Android.Views.InputMethods;
 using Animation = Android.Views.Animations.Animation;
 using Android.Text;
 

@@ -10,9 +10,7 @@ using Android.Views;
 using Android.Widget;
 using com.bralavel.mobile.shared;
 using com.bralavel.mobile.shared.DataClasses;
-using EventHandlers;
 using InterceptCustomLocalized;
-using static Android.App.ActivityOptions;
 
 namespace BralaVel
 {
@@ -96,7 +94,7 @@ namespace BralaVel
 					}
 
                     // employee has a clock-in entry in there but has no associated Job, so we'll add the unassigned section
-                    if (employeeMostRecentClockEntry._ClockAction == (byte)ClockAction.JOB_START && employeeMostRecentClockEntry.jobInstanceGUID == Guid.Empty)
+                    if (employeeMostRecentClockEntry._ClockAction == (byte)ClockEntry.ClockAction.In && employeeMostRecentClockEntry.jobInstanceGUID == Guid.Empty)
                     {
                         showUnassigned = true;
                     }

@@ -1,3 +1,4 @@
+using UI_Helper = com.bralavel.mobile.shared.UI_Helper;
 using System;
 using Android.Gms.Vision;
 using Android.Gms.Vision.Barcodes;

@@ -1,3 +1,4 @@
+using UI_Helper = com.bralavel.mobile.shared.UI_Helper;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
@@ -26,7 +27,6 @@ using BralaVel.Resources.Classes.QR_Reader;
 using BralaVel.Resources.Classes.AndroidActivity;
 using Timer = System.Timers.Timer;
 using AndroidX.Work;
-using Color = Android.Graphics.Color;
 using Rect = Android.Graphics.Rect;
 using View = Android.Views.View;
 using GetKeepSafe.TapTargetViewLib;

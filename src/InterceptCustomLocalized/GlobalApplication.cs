@@ -1,3 +1,5 @@
+using AppAnalytics = com.bralavel.mobile.shared.AppAnalytics;
+using AppSharedProperties = com.bralavel.mobile.shared.AppSharedProperties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,12 +13,8 @@ using com.bralavel.mobile.shared;
 
 using Microsoft.AppCenter.Crashes;
 
-using static Android.Content.ClipData;
 using Java.Lang;
-using Java.Security.Cert;
 using System.Security.Cryptography;
-using Java.Interop;
-using static Android.Telephony.CarrierConfigManager;
 using System.Diagnostics;
 
 namespace InterceptCustomLocalized

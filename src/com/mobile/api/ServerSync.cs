@@ -1,3 +1,5 @@
+using AppSharedProperties = com.bralavel.mobile.shared.AppSharedProperties;
+using DataClasses = com.bralavel.mobile.shared.DataClasses;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -779,6 +781,28 @@ namespace com.mobile.api
                         return apiService?.GetLatestData(filters.ToArray());
                     }
                 });
+            }
+
+            /// <summary>
+            /// The load screen's download: the user, and each kind whose callback is given, since the
+            /// dates passed (clock entries since their last download), on the calling thread.
+            /// The time-sheet ranges (clocks, leave, breaks) have no filter in this download.
+            /// </summary>
+            public static void GetLatestData(Guid authenticationKey, TimeSpan timeout, bool clocks, bool leave, bool employees,
+                DateTime clocksStartDateTimeUtc, DateTime clocksFinishDateTimeUtc, DateTime employeesSinceUtc,
+                DateTime leaveStartDateTimeUtc, DateTime leaveFinishDateTimeUtc, DateTime jobcardsSinceUtc, DateTime jobinstancesSinceUtc,
+                Action<UserPublicInfo, Action<Exception>> syncCrmAuthentication,
+                Action<ClockEntriesResponse, Action<Exception>> syncClocks,
+                Action<EmployeesResponse, Action<Exception>> syncEmployees,
+                Action<object, Action<Exception>> syncBreaks, Action<object, Action<Exception>> syncLeave,
+                Action<JobCardsResponse, Action<Exception>> syncJobcards,
+                Action<JobInstancesResponse, Action<Exception>> syncJobinstances,
+                Action<EventArgs> completionSyncDelegate, object bgwOrigin, bool reportProgress)
+            {
+                GetLatestData(authenticationKey, timeout, false, false, true, new DateTime(1753, 1, 1), DataClasses.ClockEntry.GetLastSyncDown(),
+                    employeesSinceUtc, DateTime.MaxValue, DateTime.MaxValue, jobcardsSinceUtc, jobinstancesSinceUtc,
+                    syncCrmAuthentication, syncClocks, employees ? syncEmployees : null, null, null, syncJobcards, syncJobinstances,
+                    completionSyncDelegate, onError, false);
             }
 
             public static void GetLatestData(Guid authenticationKey, TimeSpan connectionTimeout, bool allowDeleted, bool allowArchived,

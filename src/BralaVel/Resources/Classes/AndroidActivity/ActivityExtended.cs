@@ -5,10 +5,8 @@ using Android.Views;
 using Android.Widget;
 using Android.Content;
 using Android.Graphics;
-using Android.Provider;
 using com.bralavel.mobile.shared;
 using InterceptCustomLocalized;
-using Android.Telephony;
 
 namespace BralaVel.Resources.Classes.AndroidActivity {
     public abstract class ActivityExtended : Activity {

@@ -1,3 +1,4 @@
+using RoleType = com.bralavel.mobile.shared.DataClasses.User.RoleType;
 using System;
 using System.Security.Cryptography;
 using com.bralavel.mobile.shared.DataClasses;

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using com.bralavel.mobile.shared.DataClasses;
-using com.bralavel.mobile.shared.Extensions_and_Helpers.Converters;
-using Security;
+using static com.bralavel.mobile.shared.Security;
 
 namespace com.bralavel.mobile.shared
 {

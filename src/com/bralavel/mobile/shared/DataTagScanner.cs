@@ -88,7 +88,7 @@ namespace com.bralavel.mobile.shared {
             }).Start();
 
                 // Check for clock in/out permissions- Bug-25667 //
-                if (FeaturePermission.Find.ActivePermission(FeatureFlag.AddRecords, AccountSettings.AccountDateTime)?.Permission == PermissionFlag.NoAccess) {
+                if (DataClasses.FeaturePermission.Find.ActivePermission(FeatureFlag.AddRecords, AccountSettings.AccountDateTime)?.Permission == PermissionFlag.NoAccess) {
                 CustomMessageUIHelper.ShowMessage(InvokeOnMainThread, activityContext, CustomMessageUIHelper.MessageFlags.CLOCKING_PERMISSION_NOT_GRANTED);
                 return;
                 }
@@ -203,7 +203,7 @@ namespace com.bralavel.mobile.shared {
                         // hit still records the noGps accuracy.
                         GpsAccuracyHelper accuracy = (GpsAccuracyHelper) Gps.GpsAccuracyPlaceholder();
 
-                        if (accuracy == GpsAccuracyHelper.noGps) {
+                        if (accuracy == GpsAccuracyHelper.DO_NOT_RECORD_GPS) {
                             Gps.TryStartLocationServices();
                         }
 
@@ -221,7 +221,7 @@ namespace com.bralavel.mobile.shared {
                 // An activity code is accepted only if it is live and visible under the selected
                 // job instance. With no job selected, the lookup uses the string form of that
                 // value.
-                if (activityCode != null && activityCode.RecordStatus == RecordStatus.Live) {
+                if (activityCode != null && activityCode.RecordStatus == DatabaseHelper.Records.Status.available) {
                     var selectedJobId = AppSharedProperties.Common.ScannerHelpers.Get.SelectedJobInstanceId();
                     var allowedActivityCodes = ActivityCode.Find.VisibleToParent(selectedJobId.ToString());
 
@@ -287,7 +287,7 @@ namespace com.bralavel.mobile.shared {
                     employee = TryFindEmployee(tag);
                 }
 
-                if (employee != null && employee._RecordStatus == RecordStatus.Live) {
+                if (employee != null && employee._RecordStatus == (short)DatabaseHelper.Records.Status.available) {
                     return employee;
                 }
                 return null;

@@ -1,14 +1,11 @@
+using Common = com.bralavel.mobile.shared.AppSharedProperties.Common;
 using System;
 using System.IO;
 using System.Collections.Generic;
 using SQLite;
-using com.bralavel.mobile.shared.Interfaces;
 using Xamarin.Essentials;
 using System.Net.Sockets;
-using com.bralavel.mobile.shared.Structs;
-using com.bralavel.mobile.shared.ExtensionMethods;
 using com.bralavel.mobile.shared.AppSharedProperties;
-using com.bralavel.mobile.shared.AppSharedFunctionality;
 
 namespace com.bralavel.mobile.shared
 {

@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.Locations;
 using Android.OS;
 using Android.Util;
-using Java.Util;
 using System;
 using BralaVel.secure.bralavel.com.v2;
 

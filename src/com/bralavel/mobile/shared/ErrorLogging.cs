@@ -32,7 +32,7 @@ namespace com.bralavel.mobile.shared
 
         /// <param name="ex">The exception that was thrown</param>
         /// <param name="isFatal">Whether the exception is rethrown after it has been logged</param>
-        internal static void SendError(Exception ex, bool isFatal)
+        internal static void SendError(Exception ex, bool isFatal = false)
         {
             SendError(ex, isFatal, null);
         }

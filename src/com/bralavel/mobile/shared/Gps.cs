@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Locations;
 using AndroidX.Core.Content;
-using com.bralavel.mobile.native.Extensions_and_Helpers.Converters;
 using com.bralavel.mobile.shared;
 using com.bralavel.mobile.shared.DataClasses;
 

@@ -1,4 +1,3 @@
-using static Android.Media.Audiofx.DynamicsProcessing;
 
 namespace com.bralavel.mobile.shared
 {

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Nfc;
-using AndroidX.AppCompat.App;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace com.bralavel.mobile.shared

@@ -1,6 +1,5 @@
 using com.bralavel.mobile.shared.AppSharedProperties;
 using com.bralavel.mobile.shared.DataClasses;
-using com.bralavel.mobile.shared.Extensions_and_Helpers.Converters;
 using SQLite;
 using System;
 using System.Collections.Generic;

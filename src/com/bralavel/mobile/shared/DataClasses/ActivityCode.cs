@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 
-using Osm.DatabaseHelper;
 using SQLite;
 using com.bralavel.mobile.shared;
 using com.bralavel.mobile.shared.AppSharedProperties.Sync;
 using Android.Net;
-using static Java.Util.Jar.Attributes;
 using System.Linq.Expressions;
 using System.Collections;
 using Android.Graphics;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ErrorLogging;
 using SQLite;
 
 namespace com.bralavel.mobile.shared.DataClasses
@@ -205,7 +204,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                         // to 15 seconds for the server.
                         ThreadStart ts = new ThreadStart(delegate
                         {
-                            com.mobile.api.ServerSync.Insert.ClockEntry(ApplicationPreferences.AuthenticationKey, _ce, sendSafe: true, connectionTimeout: System.TimeSpan.FromSeconds(15));
+                            com.mobile.api.ServerSync.Insert.ClockEntry(ApplicationPreferences.AuthenticationKey, _ce, updateIfAlreadyExists: true, connectionTimeout: System.TimeSpan.FromSeconds(15));
                         });
                         new System.Threading.Thread(ts).Start();
                     }
@@ -429,7 +428,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             // failed send ends the chain so a dead connection is not retried in a loop.
             if (_Result == true && ClockEntry.Find.AllWaitingSync().Count > 0 && SyncUpAttempts.Count <= SyncUpMaxIterationsUntilReset)
             {
-                com.bralavel.mobile.shared.Extensions_and_Helpers.Extensions.ExecutionHelpers.DoWork(spawnNewThreading,
+                com.bralavel.mobile.shared.ExecutionHelpers.DoWork(spawnNewThreading,
                     () =>
                     {
                         SyncClockEntriesUp(serverUtcOffsetInTicks, sendClockEntriesToWebService, apiAuthenticationKey, pageSize, spawnNewThreading, connectionTimeout);
@@ -695,7 +694,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                             }
                             else
                             {
-                                LocationUnit location = com.bralavel.mobile.shared.Concrete.LocationProvider.BestKnownLocation(c.UtcTime, System.TimeSpan.FromMinutes(3), _maxRadius, _maxSpeed);
+                                LocationUnit location = com.bralavel.mobile.shared.LocationProvider.BestKnownLocation(c.UtcTime, System.TimeSpan.FromMinutes(3), _maxRadius, _maxSpeed);
                                 if (location != null && c._GpsAccuracy >= 0)
                                 {
                                     com.bralavel.mobile.shared.Extensions_and_Helpers.Debugging.Log(String.Format("{0} -> {1}.longitude: {2}, {3}.latitude: {4}, {5}.accuracy: {6}", "UpdateGpsOnEntriesWaitingForReading", "c", c._Longitude, "c", c._Latitude, "c", c._GpsAccuracy));
@@ -712,7 +711,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                                         // Accuracy is decayed by the time between the clock action
                                         // and the reading, at up to 28 m/s, so an older fix counts
                                         // as less accurate.
-                                        int _delayedAccuracy = location?.DecayedAccuracy(c.UtcTime - location.utc, _maxSpeed).Value ?? 0;
+                                        int _delayedAccuracy = location?.DecayedAccuracy(c.UtcTime - location.utc, _maxSpeed) ?? 0;
                                         // A reading replaces the stored one only if it is more
                                         // accurate, or if no accuracy has been recorded yet (0);
                                         // entries at -1 never reach this point.
@@ -746,14 +745,14 @@ namespace com.bralavel.mobile.shared.DataClasses
                             }
                             else
                             {
-                                LocationUnit location = com.bralavel.mobile.shared.Concrete.LocationProvider.BestKnownLocation(c.dateUtc, System.TimeSpan.FromMinutes(3), _maxRadius, _maxSpeed);
+                                LocationUnit location = com.bralavel.mobile.shared.LocationProvider.BestKnownLocation(c.dateUtc, System.TimeSpan.FromMinutes(3), _maxRadius, _maxSpeed);
                                 if (location != null && c._GpsAccuracy >= 0)
                                 {
                                     try
                                     {
                                         // For hashtag entries the decay is measured from the entry
                                         // time to now rather than to the reading time.
-                                        int _delayedAccuracy = location?.DecayedAccuracy(System.DateTime.UtcNow - c.dateUtc, _maxSpeed).Value ?? 0;
+                                        int _delayedAccuracy = location?.DecayedAccuracy(System.DateTime.UtcNow - c.dateUtc, _maxSpeed) ?? 0;
                                         
                                         if (_delayedAccuracy < c._GpsAccuracy || c._GpsAccuracy == 0)
                                         {

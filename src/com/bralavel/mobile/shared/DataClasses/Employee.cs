@@ -7,10 +7,8 @@ using System.Globalization;
 using Android.Content;
 using System.Threading;
 using ZXing.PDF417.Internal;
-using Org.Apache.Http.Authentication;
 using com.bralavel.mobile.shared.ui.navigation;
 using com.bralavel.mobile.shared.AppSharedProperties.Sync;
-using BralaVelWeb;
 
 using com.mobile.api;
 using System.Runtime;
@@ -507,7 +505,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 					}
 					GpsAccuracyHelper gpsStatus = (GpsAccuracyHelper)Gps.GpsAccuracyPlaceholder(thisEmployee, ji?.jobContext());
 					LocationUnit thisLocation = null;
-					if (gpsStatus == GpsAccuracyHelper.Live)
+					if (gpsStatus == GpsAccuracyHelper.RECORD_GPS_WHERE_POSSIBLE)
 					{
 						Gps.TryStartLocationServices();
 						thisLocation = Gps.GetLocation();
@@ -605,7 +603,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 		{
 			JobInstance jobInstance = JobInstance.Find.ByGUID(jobInstanceGUID.ToString());
             DateTime accountDT = AccountSettings.AccountDateTime;
-            if ((GpsAccuracyHelper)Gps.GpsAccuracyPlaceholder(this, jobInstance?.jobContext()) == GpsAccuracyHelper.Live)
+            if ((GpsAccuracyHelper)Gps.GpsAccuracyPlaceholder(this, jobInstance?.jobContext()) == GpsAccuracyHelper.RECORD_GPS_WHERE_POSSIBLE)
             {
                 Gps.TryStartLocationServices();
             }
@@ -680,7 +678,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 			JobContext jc = ji == null ? null : ji.jobContext();
 			GpsAccuracyHelper gpsStatus = (GpsAccuracyHelper)Gps.GpsAccuracyPlaceholder(this, jc);
 			LocationUnit thisLocation = null;
-			if (gpsStatus == GpsAccuracyHelper.Live)
+			if (gpsStatus == GpsAccuracyHelper.RECORD_GPS_WHERE_POSSIBLE)
 			{
                 if (GpsNotificationUIHelper.ShowGpsDisabledPromptIfRequired(invokeOnMainThread, activityContext, this, jc))
 				{

@@ -1,6 +1,5 @@
 #pragma warning disable 1591 // xml comments
 
-using com.bralavel.mobile.android;
 using com.bralavel.mobile.shared.AppAnalytics;
 using Microsoft.AppCenter.Analytics;
 using System;

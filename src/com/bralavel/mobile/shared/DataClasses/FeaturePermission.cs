@@ -1,4 +1,3 @@
-using ErrorLogging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ErrorLogging;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -179,7 +178,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             DataClasses.HashTagEntry newClockEntry = new DataClasses.HashTagEntry();
 
             newClockEntry._GUID = _guid.ToString();
-            newClockEntry._RecordStatus = (int)DataClasses.ClockEntry.RecordStatus.available;
+            newClockEntry._RecordStatus = (int)DatabaseHelper.Records.Status.available;
             newClockEntry._UserGUID = _authority.ToString();
             newClockEntry._HashTagGUID = this._GUID;
             newClockEntry._Longitude = _longitude.ToString();

@@ -448,7 +448,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                 // A Project keeps a single entry that is reused. Its first existing instance is
                 // reopened. Failing that, an instance stored under the card's own GUID is used.
                 // Otherwise a new instance is created with the card's GUID as its key.
-                if (jctx._ContextType == JobContext.JobCardType.Project.ToInt64())
+                if (jctx._ContextType == Convert.ToInt64(JobContext.JobCardType.Project))
                 {
                     var entries = jctx.jobInstancesAnyStatus();
                     if (entries != null && entries.Count > 0)

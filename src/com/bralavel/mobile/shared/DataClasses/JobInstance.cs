@@ -752,7 +752,7 @@ namespace com.bralavel.mobile.shared.DataClasses
     {
         public static event EventHandler TableDataChanged;
 
-        protected static void OnTableDataChanged(EventArgs e)
+        protected static void OnTableDataChanged(EventArgs e = null)
         {
             new Thread(() =>
             {

@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Android.Locations;
 using Android.OS;
-using Java.Interop;
 
 namespace com.bralavel.mobile.shared.Services
 {
@@ -179,7 +178,7 @@ namespace com.bralavel.mobile.shared.Services
                 catch { }
             }
 
-            LocationService.UpdateGpsOnClockEntryRecords(new Action(() =>
+            UpdateGpsOnClockEntryRecords(new Action(() =>
             {
                 com.mobile.api.ServerSync.SyncUp(true, false, TimeSpan.FromSeconds(15));
 

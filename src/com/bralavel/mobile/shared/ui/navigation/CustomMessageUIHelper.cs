@@ -8,7 +8,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 
-using AndroidX.AppCompat.App;
 
 using com.bralavel.mobile.shared.Extensions_and_Helpers;
 
