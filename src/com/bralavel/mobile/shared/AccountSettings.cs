@@ -1,4 +1,3 @@
-using RoleType = com.bralavel.mobile.shared.DataClasses.User.RoleType;
 using System;
 using System.Security.Cryptography;
 using com.bralavel.mobile.shared.DataClasses;

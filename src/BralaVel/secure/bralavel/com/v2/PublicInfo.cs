@@ -11,7 +11,7 @@ namespace BralaVel.secure.bralavel.com.v2 {
         
         private System.Guid accountIdField;
         
-        private global::com.bralavel.mobile.shared.DataClasses.User.RoleType roleField;
+        private RoleType roleField;
         
         private string timeZoneIdField;
         
@@ -35,7 +35,7 @@ namespace BralaVel.secure.bralavel.com.v2 {
             }
         }
         
-        public global::com.bralavel.mobile.shared.DataClasses.User.RoleType Role {
+        public RoleType Role {
             get {
                 return this.roleField;
             }
@@ -498,6 +498,22 @@ namespace BralaVel.secure.bralavel.com.v2 {
                 this.anyAttrField = value;
             }
         }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/")]
+    public enum RoleType {
+        
+        AccountAdmin,
+        
+        AccountUser,
+        
+        TeamLeader,
+        
+        Demo,
+        
+        Contractor,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
