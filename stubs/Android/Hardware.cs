@@ -20,6 +20,76 @@ namespace Android.Hardware
         internal Action<byte[], int, int> FrameSink;
         Parameters parameters = new Parameters();
 
+        static string image;
+        static byte[] frame;
+        static Size frameSize;
+
+        /// <summary>What the camera looks at: an image file, or nothing.</summary>
+        public static void PointAt(string file)
+        {
+            lock (typeof(Camera)) { image = file; frame = null; }
+        }
+
+        static Camera()
+        {
+            new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    System.Threading.Thread.Sleep(250);
+                    var c = Opened;
+                    if (c != null && c.Previewing && image != null) Host.Post(c.Deliver);
+                }
+            }) { IsBackground = true, Name = "camera" }.Start();
+        }
+
+        /// <summary>The image drawn into a preview frame of the camera's size, as NV21 (grey: Y, then neutral UV).</summary>
+        static byte[] Nv21(Size size)
+        {
+            lock (typeof(Camera))
+            {
+                if (image == null) return null;
+                if (frame != null && frameSize.Width == size.Width && frameSize.Height == size.Height) return frame;
+                var nv21 = new byte[size.Width * size.Height * 3 / 2];
+                for (int i = size.Width * size.Height; i < nv21.Length; i++) nv21[i] = 128;
+                using (var src = new System.Drawing.Bitmap(image))
+                using (var bmp = new System.Drawing.Bitmap(size.Width, size.Height))
+                {
+                    using (var g = System.Drawing.Graphics.FromImage(bmp))
+                    {
+                        g.Clear(System.Drawing.Color.White);
+                        float scale = Math.Min((float)size.Width / src.Width, (float)size.Height / src.Height);
+                        g.DrawImage(src, (size.Width - src.Width * scale) / 2, (size.Height - src.Height * scale) / 2, src.Width * scale, src.Height * scale);
+                    }
+                    var bits = bmp.LockBits(new System.Drawing.Rectangle(0, 0, size.Width, size.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    var bgra = new byte[size.Width * size.Height * 4];
+                    System.Runtime.InteropServices.Marshal.Copy(bits.Scan0, bgra, 0, bgra.Length);
+                    bmp.UnlockBits(bits);
+                    for (int i = 0; i < size.Width * size.Height; i++)
+                        nv21[i] = (byte)((bgra[i * 4 + 2] * 299 + bgra[i * 4 + 1] * 587 + bgra[i * 4] * 114) / 1000);
+                }
+                frameSize = size;
+                return frame = nv21;
+            }
+        }
+
+        void Deliver()
+        {
+            if (!Previewing) return;
+            var size = parameters.PreviewSize;
+            var nv21 = Nv21(size);
+            if (nv21 == null) return;
+            if (FrameSink != null) { FrameSink(nv21, size.Width, size.Height); return; }
+            var callback = PreviewCallback;
+            ApxLabs.FastAndroidCamera.FastJavaByteArray buffer;
+            lock (Buffers) { if (callback == null || Buffers.Count == 0) return; buffer = Buffers.Dequeue(); }
+            if (buffer.Bytes.Length < nv21.Length) return; // as Android does, a frame too large for the buffer drops it
+            Array.Copy(nv21, buffer.Bytes, nv21.Length);
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(buffer);
+            try { callback.OnPreviewFrame(System.Runtime.InteropServices.GCHandle.ToIntPtr(handle), this); }
+            finally { handle.Free(); }
+        }
+
         public static Camera Open(int cameraId)
         {
             if (cameraId >= NumberOfCameras || Opened != null) throw new Java.Lang.RuntimeException("Fail to connect to camera service");
@@ -61,8 +131,8 @@ namespace Android.Hardware
             public string FlashMode { get; set; }
             public string FocusMode { get; set; }
             public Graphics.ImageFormatType PreviewFormat => Graphics.ImageFormatType.Nv21;
-            public Size PreviewSize { get; private set; } = new Size(640, 480);
-            public IList<Size> SupportedPreviewSizes { get; } = new List<Size> { new Size(640, 480), new Size(1280, 720) };
+            public Size PreviewSize { get; private set; } = new Size(640, 360);
+            public IList<Size> SupportedPreviewSizes { get; } = new List<Size> { new Size(640, 360) };
             public IList<string> SupportedFlashModes { get; } = new List<string> { FlashModeOff, FlashModeTorch };
             public IList<int[]> SupportedPreviewFpsRange { get; } = new List<int[]> { new[] { 15000, 30000 } };
             public void SetPreviewSize(int width, int height) => PreviewSize = new Size(width, height);
@@ -111,7 +181,7 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         public const string NetworkProvider = "network";
         internal static Location Last;
-        internal static bool GpsEnabled = true;
+        public static bool GpsEnabled = true;
         static readonly List<ILocationListener> listeners = new List<ILocationListener>();
 
         public string GetBestProvider(Criteria criteria, bool enabledOnly) => GpsEnabled || !enabledOnly ? GpsProvider : null;

@@ -188,6 +188,19 @@ namespace Android
             Launch(main, new Intent(App, main));
         }
 
+        /// <summary>An NFC tag held to the phone: its NDEF message goes to the foreground dispatch, as Android does.</summary>
+        public static void Tag(string text, string mime)
+        {
+            var dispatch = Nfc.NfcAdapter.Dispatch;
+            if (dispatch == null || Top == null || !Top.Resumed) { Print("nfc: no app is listening"); return; }
+            bool ndef = Nfc.NfcAdapter.Filters.Any(f => f.Action == Nfc.NfcAdapter.ActionNdefDiscovered && f.DataTypes.Contains(mime));
+            var intent = new Intent(App, dispatch.Intent.Component).AddFlags(dispatch.Intent.Flags);
+            intent.Action = ndef ? Nfc.NfcAdapter.ActionNdefDiscovered : Nfc.NfcAdapter.ActionTagDiscovered;
+            intent.Type = ndef ? mime : null;
+            intent.PutExtra(Nfc.NfcAdapter.ExtraNdefMessages, new OS.IParcelable[] { new Nfc.NdefMessage(new Nfc.NdefRecord(mime, System.Text.Encoding.ASCII.GetBytes(text))) });
+            Launch(intent.Component, intent);
+        }
+
         // ---- layouts
         public static View Inflate(Context context, int layout)
         {

@@ -154,8 +154,15 @@ namespace Android.App
             OnResume();
             OnWindowFocusChanged(true);
             foreach (var v in Content.Flatten()) v.ViewTreeObserver.DispatchGlobalLayout();
+            foreach (var v in Content.Flatten().OfType<SurfaceView>()) v.Create();
         }
-        public void DoPause() { if (!Resumed) return; Resumed = false; OnPause(); }
+        public void DoPause()
+        {
+            if (!Resumed) return;
+            Resumed = false;
+            OnPause();
+            foreach (var v in Content.Flatten().OfType<SurfaceView>()) v.Destroy();
+        }
         public void DoDestroy() { OnDestroy(); }
         public void CallOnNewIntent(Intent intent) => OnNewIntent(intent);
 

@@ -102,6 +102,28 @@ public static class Program
             case "permission":
                 Ui(() => Host.AnswerPermissions(c[1] == "grant"));
                 break;
+            case "camera": Android.Hardware.Camera.PointAt(c[1] == "none" ? null : Path.GetFullPath(c[1])); Thread.Sleep(1500); Ui(() => { }); break;
+            case "nfc": Ui(() => Host.Tag(c[1], c.Length > 2 ? c[2] : "app/mtc")); break;
+            case "hint":
+                Ui(() => (GetKeepSafe.TapTargetViewLib.TapTargetSequence.Showing ?? throw new InvalidOperationException("no hint")).End(c[1] == "finish"));
+                break;
+            case "gps":
+                if (c[1] == "off") Android.Locations.LocationManager.GpsEnabled = false;
+                else { Android.Locations.LocationManager.GpsEnabled = true; Android.Locations.LocationManager.Fix(double.Parse(c[1]), double.Parse(c[2]), float.Parse(c[3])); }
+                Thread.Sleep(500); Ui(() => { });
+                break;
+            case "work": AndroidX.Work.WorkManager.GetInstance(Host.App).RunAll(); Ui(() => { }); break;
+            case "swipe":
+                Ui(() =>
+                {
+                    var list = (ListView)Find(c[1]);
+                    var row = list.GetChildAt(int.Parse(c[2])) ?? throw new InvalidOperationException("no row " + c[2]);
+                    float y = row.Top + 50, from = Host.ScreenWidth / 2, to = from + (c[3] == "right" ? 400 : -400);
+                    foreach (var e in new[] { new MotionEvent(MotionEventActions.Down, from, y), new MotionEvent(MotionEventActions.Move, (from + to) / 2, y), new MotionEvent(MotionEventActions.Up, to, y) })
+                        Host.Top.DispatchTouchEvent(e);
+                });
+                Thread.Sleep(800); Ui(() => { });
+                break;
             default: throw new InvalidOperationException("unknown command " + c[0]);
         }
     }
@@ -124,6 +146,7 @@ public static class Program
             Describe(top.Content, sb, "  ");
             if (Host.Dialog != null) sb.AppendLine(Host.Dialog.ToString());
             if (Host.Snackbar != null) sb.AppendLine(Host.Snackbar.ToString());
+            if (GetKeepSafe.TapTargetViewLib.TapTargetSequence.Showing != null) sb.AppendLine(GetKeepSafe.TapTargetViewLib.TapTargetSequence.Showing.ToString());
             if (Host.PendingPermissions != null) sb.AppendLine("permission question: allow " + string.Join(", ", Host.PendingPermissions) + "?");
         }
         return sb.ToString().TrimEnd();

@@ -39,7 +39,18 @@ namespace Server
         readonly DateTime loadedUtc = DateTime.UtcNow;
         DateTime lastStamp;
 
-        public Service(ServerData data) { this.data = data; }
+        /// <summary>
+        /// The data's clock times are moved, whole, to end an hour before the server starts: a roll
+        /// call is about who is clocked in now, and the app clears synced entries over 14 days old.
+        /// </summary>
+        public Service(ServerData data)
+        {
+            this.data = data;
+            if (data.Clockentries.Count == 0) return;
+            var shift = loadedUtc.AddHours(-1) - data.Clockentries.Max(c => c.UtcTime.ToUniversalTime());
+            foreach (var c in data.Clockentries) { c.UtcTime += shift; c.LocalTime += shift; }
+            foreach (var j in data.Jobinstances) { j.UtcStart += shift; j.LocalStart += shift; }
+        }
 
         static void Say(string line) => Console.WriteLine(DateTime.Now.ToString("HH:mm:ss ") + line);
 
