@@ -73,6 +73,7 @@ namespace BralaVel
 
             EditText searchText = FindViewById<EditText>(Resource.Id.editTextSearch);
             searchText.AfterTextChanged += EditTextSearch_AfterTextChanged;
+            FindViewById<Button>(Resource.Id.buttonListActiveEmployeesClockAllOut).Click += buttonListActiveEmployeesClockAllOut_Click;
 
             _gestureListener = new GestureListener();
             _gestureDetector = new GestureDetector(this, _gestureListener);

@@ -132,6 +132,8 @@ namespace InterceptCustomLocalized
                     // The unique name together with Keep makes repeated calls a no-op while work
                     // under that name is already enqueued.
                     workManager.EnqueueUniquePeriodicWork("BackgroundDataRefreshWorker", ExistingPeriodicWorkPolicy.Keep, periodicWorkRequest);
+                    // The weekly compaction, under its own unique name and the same Keep rule.
+                    workManager.EnqueueUniquePeriodicWork("BackgroundDatabaseCleanupWorker", ExistingPeriodicWorkPolicy.Keep, PeriodicWorkRequest.Builder.From<BralaVel.BackgroundDatabaseCleanupWorker>(TimeSpan.FromMinutes(BralaVel.BackgroundDatabaseCleanupWorker.MinimumIntervalInMinutes)).Build());
                 }
                 catch (System.Exception ex)
                 {

@@ -68,7 +68,7 @@ namespace Android
 
         public static string ResourceName(string nested, int id) => ResourceClass(nested).GetFields().FirstOrDefault(f => (int)f.GetRawConstantValue() == id)?.Name;
 
-        public static int ResourceId(string nested, string name) => (int)ResourceClass(nested).GetField(name).GetRawConstantValue();
+        public static int ResourceId(string nested, string name) => (int)(ResourceClass(nested).GetField(name) ?? throw new InvalidOperationException("no resource " + nested + "." + name)).GetRawConstantValue();
 
         public static string StringValue(int id) => (string)XElement.Load(Packed("values/strings.xml")).Elements("string").First(e => (string)e.Attribute("name") == ResourceName("String", id));
 

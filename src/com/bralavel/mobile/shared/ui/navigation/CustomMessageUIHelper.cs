@@ -28,6 +28,11 @@ namespace com.bralavel.mobile.shared.ui.navigation
             // A null invoker silently shows nothing, unlike the other helpers which would throw.
             invokeOnMainThread?.Invoke(() =>
             {
+                new AlertDialog.Builder(activityContext)
+                    .SetTitle(title)
+                    .SetMessage(message)
+                    .SetPositiveButton(buttonText, (sender, e) => { })
+                    .Show();
             } );
 
         }
