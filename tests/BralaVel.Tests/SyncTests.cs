@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BralaVel.secure.bralavel.com.v2;
+using com.bralavel.mobile.shared;
+using com.bralavel.mobile.shared.DataClasses;
+using com.mobile.api;
+using Xunit;
+
+namespace BralaVel.Tests
+{
+    /// <summary>The app's own ServerSync code against the web service stand-in, inside the test process.</summary>
+    public class SyncTests
+    {
+        static readonly DateTime Start = new DateTime(2000, 1, 1);
+
+        static Guid SignIn(string password = "drill-2026") => ServerSync.Get.ClientAuthenticationKey(ServerSync._ApiKey, "warden@example.com", password);
+
+        static void Download(Guid key, DateTime clocksSince)
+        {
+            Exception error = null;
+            ServerSync.Get.GetLatestData(key, TimeSpan.FromSeconds(30), false, false, true, Start, clocksSince, Start, Start, Start, Start, Start,
+                SQLiteDataController.User.UpdateLocal, ClockEntry.ProcessApiGetResponse, Employee.ProcessApiGetResponse, null, null,
+                JobContext.ProcessApiGetResponse, JobInstance.ProcessApiGetResponse, null, e => error = e, false);
+            Assert.Null(error);
+        }
+
+        static int Count(string table) => DatabaseHelper.connection.ExecuteScalar<int>("SELECT COUNT(*) FROM " + table);
+
+        [Fact]
+        public void AWrongPasswordGivesAnEmptyKey()
+        {
+            using (InProcess.FreshData())
+            {
+                Assert.Equal(Guid.Empty, SignIn("guess"));
+                Assert.NotEqual(Guid.Empty, SignIn());
+            }
+        }
+
+        [Fact]
+        public void ADownloadSinceADateBringsEveryPageOfTheDataIntoTheDatabase()
+        {
+            using (var server = InProcess.FreshData())
+            {
+                Download(SignIn(), Start);
+                // the sample's result limit is five a call: the employees and clock entries come in pages
+                Assert.Equal(server.Employees, Count("Employee"));
+                Assert.Equal(server.Jobcards, Count("JobContext"));
+                Assert.Equal(server.Jobinstances, Count("JobInstance"));
+                Assert.Equal(server.ClockEntries.Count, Count("ClockEntry"));
+                Assert.Equal(5, Employee.Find.AllClockedIn(AccountSettings.AccountDateTime).Count);
+            }
+        }
+
+        [Fact]
+        public void AClockEntryInsertedComesBackInALaterDownload()
+        {
+            using (var server = InProcess.FreshData())
+            {
+                var key = SignIn();
+                Download(key, Start);
+                var aroha = server.Employee("Aroha");
+                var entry = new ClockentryPublicInfo { Id = Guid.NewGuid(), Status = RecordStatus.available, Action = ClockingAction.ClockedOut, PersonId = aroha, LocalTime = AccountSettings.AccountDateTime.AddMinutes(-1), UtcTime = DateTime.UtcNow.AddMinutes(-1), OwnerId = Guid.NewGuid() };
+
+                Assert.True(ServerSync.Insert.ClockEntries(key, new List<ClockentryPublicInfo> { entry }, false, TimeSpan.FromSeconds(30)));
+                Download(key, ClockEntry.GetLastSyncDown());
+
+                Assert.NotNull(ClockEntry.Find.ByGUID(entry.Id.ToString()));
+                Assert.DoesNotContain(Employee.Find.AllClockedIn(AccountSettings.AccountDateTime), e => e._GUID == aroha.ToString());
+            }
+        }
+
+        [Fact]
+        public void AnInsertNeverOverwritesARecordUnlessAllowed()
+        {
+            using (var server = InProcess.FreshData())
+            {
+                var key = SignIn();
+                var existing = server.ClockEntries.First(c => c.Action == "ClockedIn");
+                var changed = new ClockentryPublicInfo { Id = existing.Id, Status = RecordStatus.available, Action = ClockingAction.ClockedOut, PersonId = existing.Person, LocalTime = DateTime.Now, UtcTime = DateTime.UtcNow };
+
+                ServerSync.Insert.ClockEntries(key, new List<ClockentryPublicInfo> { changed }, false, TimeSpan.FromSeconds(30));
+                Assert.Equal("ClockedIn", server.ClockEntries.First(c => c.Id == existing.Id).Action);
+
+                ServerSync.Insert.ClockEntries(key, new List<ClockentryPublicInfo> { changed }, true, TimeSpan.FromSeconds(30));
+                Assert.Equal("ClockedOut", server.ClockEntries.First(c => c.Id == existing.Id).Action);
+            }
+        }
+
+        [Fact]
+        public void AnUnknownKeyIsRefused()
+        {
+            using (InProcess.FreshData())
+                Assert.Null(ServerSync.Get.ApiDefaultValues(Guid.NewGuid(), TimeSpan.FromSeconds(30)));
+        }
+    }
+}
