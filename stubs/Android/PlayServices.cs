@@ -86,6 +86,13 @@ namespace Android.Gms.Vision
         public void SetProcessor(IProcessor processor) => Processor = processor;
         internal abstract IEnumerable<Java.Lang.Object> Detect(byte[] nv21, int width, int height);
 
+        /// <summary>A frame from the camera: what is found in it goes to this detector's processor.</summary>
+        internal virtual void Receive(byte[] nv21, int width, int height)
+        {
+            var found = Detect(nv21, width, height).ToList();
+            if (Processor != null && found.Count > 0) Processor.ReceiveDetections(new Detections(new Android.Util.SparseArray(found)));
+        }
+
         public class Detections : Java.Lang.Object
         {
             public Detections(Android.Util.SparseArray items) { DetectedItems = items; }
@@ -103,6 +110,7 @@ namespace Android.Gms.Vision
     {
         readonly List<Detector> detectors = new List<Detector>();
         internal override IEnumerable<Java.Lang.Object> Detect(byte[] nv21, int width, int height) => detectors.SelectMany(d => d.Detect(nv21, width, height));
+        internal override void Receive(byte[] nv21, int width, int height) { foreach (var d in detectors) d.Receive(nv21, width, height); }
 
         public class Builder : Java.Lang.Object
         {
@@ -121,12 +129,7 @@ namespace Android.Gms.Vision
         public CameraSource Start(Android.Views.ISurfaceHolder holder)
         {
             camera = Android.Hardware.Camera.Open(0);
-            camera.FrameSink = (nv21, w, h) =>
-            {
-                var found = detector.Detect(nv21, w, h).ToList();
-                if (detector.Processor != null && found.Count > 0)
-                    detector.Processor.ReceiveDetections(new Detector.Detections(new Android.Util.SparseArray(found)));
-            };
+            camera.FrameSink = detector.Receive;
             camera.StartPreview();
             return this;
         }

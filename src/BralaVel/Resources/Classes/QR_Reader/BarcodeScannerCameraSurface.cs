@@ -46,7 +46,9 @@ namespace BralaVel.Resources.Classes.QR_Reader {
 			try {
 				// This opens a camera that is never released. If another camera is already open,
 				// Open throws, and the method falls back to the display size.
-				var size = CameraHelper.SelectLowestResolutionMatchingDisplayAspectRatio(Android.Hardware.Camera.Open(UserInterface.cameraId).GetParameters().SupportedPreviewSizes, width, height);
+				var openedCamera = Android.Hardware.Camera.Open(UserInterface.cameraId);
+				var size = CameraHelper.SelectLowestResolutionMatchingDisplayAspectRatio(openedCamera.GetParameters().SupportedPreviewSizes, width, height);
+				openedCamera.Release();
 				width = size.Width;
 				height = size.Height;
 
