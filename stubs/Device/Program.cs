@@ -55,6 +55,24 @@ public static class Program
         return 0;
     }
 
+    /// <summary>Waits up to ten seconds for what a command needs to show up on the screen.</summary>
+    static void Await(Func<bool> shown)
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            bool ok = false;
+            Host.RunAndSettle(() => ok = shown());
+            if (ok) return;
+            Thread.Sleep(100);
+        }
+    }
+
+    static void AwaitView(string idName)
+    {
+        var id = Host.ResourceId("Id", idName);
+        Await(() => Host.Top?.FindViewById(id) != null);
+    }
+
     static View Find(string idName)
     {
         var activity = Host.Top ?? throw new InvalidOperationException("no activity on screen");
@@ -78,9 +96,11 @@ public static class Program
                 break;
             case "menu": Ui(() => Host.Top.OnPrepareOptionsMenu(null)); break;
             case "type":
+                AwaitView(c[1]);
                 Ui(() => ((TextView)Find(c[1])).Text = string.Join(" ", c.Skip(2)));
                 break;
             case "tap":
+                AwaitView(c[1]);
                 Ui(() =>
                 {
                     var view = Find(c[1]);
@@ -94,17 +114,21 @@ public static class Program
                 });
                 break;
             case "dialog":
+                Await(() => Host.Dialog != null);
                 Ui(() => (Host.Dialog ?? throw new InvalidOperationException("no dialog")).Click(c[1] == "positive"));
                 break;
             case "snackbar":
+                Await(() => Host.Snackbar != null);
                 Ui(() => (Host.Snackbar ?? throw new InvalidOperationException("no snackbar")).Press());
                 break;
             case "permission":
+                Await(() => Host.PendingPermissions != null);
                 Ui(() => Host.AnswerPermissions(c[1] == "grant"));
                 break;
             case "camera": Android.Hardware.Camera.PointAt(c[1] == "none" ? null : Path.GetFullPath(c[1])); Thread.Sleep(1500); Ui(() => { }); break;
             case "nfc": Ui(() => Host.Tag(c[1], c.Length > 2 ? c[2] : "app/mtc")); break;
             case "hint":
+                Await(() => GetKeepSafe.TapTargetViewLib.TapTargetSequence.Showing != null);
                 Ui(() => (GetKeepSafe.TapTargetViewLib.TapTargetSequence.Showing ?? throw new InvalidOperationException("no hint")).End(c[1] == "finish"));
                 break;
             case "gps":
@@ -114,6 +138,7 @@ public static class Program
                 break;
             case "work": AndroidX.Work.WorkManager.GetInstance(Host.App).RunAll(); Ui(() => { }); break;
             case "swipe":
+                AwaitView(c[1]);
                 Ui(() =>
                 {
                     var list = (ListView)Find(c[1]);

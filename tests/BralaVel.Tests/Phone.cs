@@ -51,7 +51,7 @@ namespace BralaVel.Tests
     /// <summary>Runs stubs/Device as a phone would be used: a data folder of its own, commands typed in.</summary>
     public sealed class Phone : IDisposable
     {
-        public const string SignIn = "type username warden@example.com;type password drill-2026;tap ButtonLogin;wait 2;permission grant;wait 3";
+        public const string SignIn = "type username warden@example.com;type password drill-2026;tap ButtonLogin;permission grant;wait 3";
         public const string ToScanner = SignIn + ";tap btnOkay;wait 1;tap btnOkay;wait 1";
         readonly TestServer server;
 
