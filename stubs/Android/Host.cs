@@ -91,15 +91,18 @@ namespace Android
 
         public static bool IsGranted(string permission) => Granted.Contains(permission);
 
+        public static void SetPermission(string permission, bool grant)
+        {
+            var granted = Granted;
+            if (grant) granted.Add(permission); else { granted.Remove(permission); Refused.Add(permission); }
+            File.WriteAllLines(PermissionFile, granted);
+        }
+
         public static void AnswerPermissions(bool grant)
         {
             var asker = PermissionAsker;
             if (PendingPermissions == null) return;
-            foreach (var p in PendingPermissions)
-            {
-                if (grant) File.AppendAllLines(PermissionFile, new[] { p });
-                else Refused.Add(p);
-            }
+            foreach (var p in PendingPermissions) SetPermission(p, grant);
             PendingPermissions = null;
             PermissionAsker = null;
             // The system's dialog covered the activity: it resumes once the dialog is gone.

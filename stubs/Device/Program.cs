@@ -122,6 +122,7 @@ public static class Program
                 Ui(() => (Host.Snackbar ?? throw new InvalidOperationException("no snackbar")).Press());
                 break;
             case "permission":
+                if (c.Length > 2) { Ui(() => Host.SetPermission(c[2], c[1] == "grant")); break; } // as in the system's settings
                 Await(() => Host.PendingPermissions != null);
                 Ui(() => Host.AnswerPermissions(c[1] == "grant"));
                 break;
