@@ -14,8 +14,10 @@ namespace BralaVel.Tests
     public sealed class TestServer : IDisposable
     {
         public static readonly string SampleData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample-data.xml");
-        readonly server::Server.SoapServer soap;
+        server::Server.SoapServer soap;
         readonly server::Server.ServerData data;
+        readonly server::Server.Service service;
+        readonly int port;
         public string Url => soap.Url;
 
         public TestServer(Func<string, string> change = null, int port = 0)
@@ -31,7 +33,16 @@ namespace BralaVel.Tests
                 port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
             }
-            soap = new server::Server.SoapServer(new server::Server.Service(data), port);
+            this.port = port;
+            soap = new server::Server.SoapServer(service = new server::Server.Service(data), port);
+        }
+
+        /// <summary>The server unreachable while the action runs, then back with what it held.</summary>
+        public void Offline(Action action)
+        {
+            soap.Dispose();
+            try { action(); }
+            finally { soap = new server::Server.SoapServer(service, port); }
         }
 
         public int Employees => data.Employees.Count;
