@@ -36,12 +36,12 @@ namespace BralaVel.Tests
         /// Empties the tables a sync fills and the sync markers, so a test starts from a fresh
         /// install's data, and gives it a server of its own on the sample data.
         /// </summary>
-        public static TestServer FreshData()
+        public static TestServer FreshData(Func<string, string> change = null)
         {
             var _ = App;
             foreach (var table in new[] { "Employee", "ClockEntry", "JobContext", "JobInstance", "SharedProperty" })
                 com.bralavel.mobile.shared.DatabaseHelper.connection.Execute("DELETE FROM " + table);
-            var server = new TestServer();
+            var server = new TestServer(change);
             UseServer(server);
             return server;
         }

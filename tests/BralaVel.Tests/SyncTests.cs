@@ -93,5 +93,19 @@ namespace BralaVel.Tests
             using (InProcess.FreshData())
                 Assert.Null(ServerSync.Get.ApiDefaultValues(Guid.NewGuid(), TimeSpan.FromSeconds(30)));
         }
+
+        [Fact]
+        public void AfterADownloadOldSyncedEntriesGoUnlessTheyAreSomeonesLatest()
+        {
+            const string old = "5a3e0000-0000-4000-8000-00000000ffff";
+            // a clock-in of Aroha's three weeks before her latest one
+            var entry = "<ClockentryPublicInfo><Id>{0}</Id><Status>available</Status><Action>{1}</Action><LocalTime>2025-12-15T07:00:00</LocalTime><UtcTime>2025-12-14T18:00:00Z</UtcTime><OwnerId>00000000-0000-0000-0000-000000000000</OwnerId><PersonId>{2}</PersonId><JobId>00000000-0000-0000-0000-000000000000</JobId><ActivityId>00000000-0000-0000-0000-000000000000</ActivityId><Longitude>0</Longitude><Latitude>0</Latitude><GpsAccuracy>-1</GpsAccuracy><Units>0</Units><LastModifiedUtc>2025-12-14T18:00:00Z</LastModifiedUtc></ClockentryPublicInfo>";
+            using (var server = InProcess.FreshData(data => data.Replace("<Clockentries>", "<Clockentries>" + string.Format(entry, old, "ClockedIn", "5a3e0000-0000-4000-8000-000000000064"))))
+            {
+                Download(SignIn(), Start);
+                Assert.Null(ClockEntry.Find.ByGUID(old));
+                Assert.Equal(server.ClockEntries.Count - 1, Count("ClockEntry"));
+            }
+        }
     }
 }
