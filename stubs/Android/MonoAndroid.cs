@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (the Android.* and Java.* bindings): the members the app calls,
-// behaving as the app expects, on top of Host.cs.
+// behaving as the app expects, on top of Host.cs: the view tree built from the app's layouts, and
+// the device's camera, GPS and NFC reader, fed by the commands of stubs/Device.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -523,5 +524,636 @@ namespace Android.Media
         MediaPlayer(string name) { this.name = name; }
         public static MediaPlayer Create(Context context, int resid) => new MediaPlayer(Host.ResourceName("Raw", resid));
         public void Start() => Host.Print("beep: " + name);
+    }
+}
+
+namespace Android.Views
+{
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum WindowFeatures { NoTitle = 1 }
+    [Flags] public enum WindowManagerFlags { Fullscreen = 1024, KeepScreenOn = 128, LayoutNoLimits = 512 }
+    [Flags] public enum SoftInput { AdjustPan = 32, AdjustResize = 16 }
+    [Flags] public enum SystemUiFlags { LayoutStable = 256, LayoutHideNavigation = 512, LayoutFullscreen = 1024, HideNavigation = 2 }
+    [Flags] public enum StatusBarVisibility { Visible = 0 }
+    public enum LayoutInDisplayCutoutMode { ShortEdges = 1 }
+    public enum SurfaceType { PushBuffers = 3 }
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
+    public interface IMenu { }
+    class Menu : Java.Lang.Object, IMenu { }
+
+    public class Window : Java.Lang.Object
+    {
+        public HashSet<WindowFeatures> Features { get; } = new HashSet<WindowFeatures>();
+        public WindowManagerFlags Flags { get; private set; }
+        public WindowManagerLayoutParams Attributes { get; } = new WindowManagerLayoutParams();
+        public View DecorView { get; } = new View(null);
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+        public void SetSoftInputMode(SoftInput mode) { }
+    }
+
+    public class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(-1, -1) { }
+        public LayoutInDisplayCutoutMode LayoutInDisplayCutoutMode { get; set; }
+    }
+
+    public interface IWindowManager : Runtime.IJavaObject { Display DefaultDisplay { get; } }
+    class WindowManagerImpl : Java.Lang.Object, IWindowManager { public Display DefaultDisplay { get; } = new Display(); }
+    public class Display : Java.Lang.Object { public int Width => Host.ScreenWidth; }
+
+    public class LayoutInflater : Java.Lang.Object
+    {
+        readonly Context context;
+        LayoutInflater(Context context) { this.context = context; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            var view = Host.Inflate(context, resource);
+            if (attachToRoot) { root.AddView(view); return root; }
+            return view;
+        }
+    }
+
+    public class View : Java.Lang.Object
+    {
+        public View(Context context) { Context = context; }
+        public Context Context { get; }
+        public int Id { get; set; }
+        public ViewGroup Parent { get; internal set; }
+        public ViewStates Visibility { get; set; }
+        public bool Enabled { get; set; } = true;
+        public Java.Lang.Object Tag { get; set; }
+        public StatusBarVisibility SystemUiVisibility { get; set; }
+        public int Top { get; private set; }
+        public int Bottom { get; private set; }
+        public int Left { get; private set; }
+        public int Width => Host.ScreenWidth;
+        public int Height => Bottom - Top;
+        public View RootView => Parent?.RootView ?? this;
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+        public ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(-1, -1);
+        public Animations.Animation Animation { get; private set; }
+        public event EventHandler Click;
+        IOnTouchListener touchListener;
+
+        public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent.IsShown);
+        public virtual IEnumerable<View> Flatten() { yield return this; }
+
+        public virtual View FindViewById(int id) => Id == id ? this : null;
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
+
+        public virtual bool PerformClick()
+        {
+            if (!Enabled || Click == null) return false;
+            Click(this, EventArgs.Empty);
+            return true;
+        }
+
+        public void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
+        internal bool Contains(float x, float y) => y >= Top && y < Bottom;
+        internal virtual void DispatchTouch(MotionEvent e) => touchListener?.OnTouch(this, e);
+
+        public void Layout(int l, int t, int r, int b) { Left = l; Top = t; Bottom = b; }
+        public void RequestLayout() { }
+        public void GetWindowVisibleDisplayFrame(Graphics.Rect outRect) { outRect.Top = 0; outRect.Bottom = Host.ScreenHeight; }
+
+        public void StartAnimation(Animations.Animation animation)
+        {
+            Animation = animation;
+            animation.Run();
+        }
+
+        public void ClearAnimation() => Animation = null;
+
+        public interface IOnTouchListener : Runtime.IJavaObject { bool OnTouch(View v, MotionEvent e); }
+    }
+
+    public class ViewTreeObserver : Java.Lang.Object
+    {
+        public event EventHandler GlobalLayout;
+        internal void DispatchGlobalLayout() => GlobalLayout?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class ViewGroup : View
+    {
+        readonly List<View> children = new List<View>();
+        public ViewGroup(Context context) : base(context) { }
+        public int ChildCount => children.Count;
+        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public void AddView(View child) { children.Add(child); child.Parent = this; }
+        public void RemoveAllViewsInLayout() { children.Clear(); }
+        public void RemoveViewInLayout(View view) { children.Remove(view); }
+        public override View FindViewById(int id) => base.FindViewById(id) ?? children.Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
+        public override IEnumerable<View> Flatten() => base.Flatten().Concat(children.SelectMany(c => c.Flatten()));
+        public IEnumerable<View> Children => children;
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+    }
+
+    public class MotionEvent : Java.Lang.Object
+    {
+        readonly float x, y;
+        public MotionEvent(MotionEventActions action, float x, float y) { Action = action; this.x = x; this.y = y; }
+        public MotionEventActions Action { get; }
+        public float RawX => x;
+        public float GetX() => x;
+        public float GetY() => y;
+    }
+
+    public class GestureDetector : Java.Lang.Object
+    {
+        readonly IOnGestureListener listener;
+        MotionEvent down, last;
+        public GestureDetector(Context context, IOnGestureListener listener) { this.listener = listener; }
+
+        public bool OnTouchEvent(MotionEvent e)
+        {
+            switch (e.Action)
+            {
+                case MotionEventActions.Down:
+                    down = last = e;
+                    return listener.OnDown(e);
+                case MotionEventActions.Move:
+                    var handled = down != null && listener.OnScroll(down, e, last.GetX() - e.GetX(), last.GetY() - e.GetY());
+                    last = e;
+                    return handled;
+                default:
+                    if (down == null) return false;
+                    // the device's swipe takes a tenth of a second from down to up
+                    var result = Math.Abs(e.GetX() - down.GetX()) > 20 ? listener.OnFling(down, e, (e.GetX() - down.GetX()) * 10, (e.GetY() - down.GetY()) * 10) : listener.OnSingleTapUp(e);
+                    down = null;
+                    return result;
+            }
+        }
+
+        public interface IOnGestureListener : Runtime.IJavaObject
+        {
+            bool OnDown(MotionEvent e);
+            bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
+            void OnLongPress(MotionEvent e);
+            bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
+            void OnShowPress(MotionEvent e);
+            bool OnSingleTapUp(MotionEvent e);
+        }
+    }
+
+    public interface ISurfaceHolder : Runtime.IJavaObject
+    {
+        void AddCallback(ISurfaceHolderCallback callback);
+        void SetType(SurfaceType type);
+    }
+
+    public interface ISurfaceHolderCallback : Runtime.IJavaObject
+    {
+        void SurfaceChanged(ISurfaceHolder holder, [Runtime.GeneratedEnum] Graphics.Format format, int width, int height);
+        void SurfaceCreated(ISurfaceHolder holder);
+        void SurfaceDestroyed(ISurfaceHolder holder);
+    }
+
+    public class SurfaceView : View
+    {
+        public SurfaceView(Context context) : base(context) { }
+        public ISurfaceHolder Holder { get; } = new SurfaceHolder();
+        public void Create() => ((SurfaceHolder)Holder).Create();
+        public void Destroy() => ((SurfaceHolder)Holder).Destroy();
+
+        class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
+        {
+            readonly List<ISurfaceHolderCallback> callbacks = new List<ISurfaceHolderCallback>();
+            bool created;
+            public void AddCallback(ISurfaceHolderCallback callback) { callbacks.Add(callback); if (created) callback.SurfaceCreated(this); }
+            public void SetType(SurfaceType type) { }
+            public void Create()
+            {
+                if (created) return;
+                created = true;
+                foreach (var c in callbacks.ToList()) { c.SurfaceCreated(this); c.SurfaceChanged(this, Graphics.Format.Unknown, Host.ScreenWidth, Host.ScreenHeight); }
+            }
+            public void Destroy()
+            {
+                if (!created) return;
+                created = false;
+                foreach (var c in callbacks.ToList()) c.SurfaceDestroyed(this);
+            }
+        }
+    }
+}
+
+namespace Android.Views.Animations
+{
+    public class Animation : Java.Lang.Object
+    {
+        IAnimationListener listener;
+        public long Duration { get; set; }
+        public void SetAnimationListener(IAnimationListener listener) => this.listener = listener;
+
+        internal void Run()
+        {
+            listener?.OnAnimationStart(this);
+            System.Threading.Tasks.Task.Delay((int)Duration).ContinueWith(_ => Host.Post(() => listener?.OnAnimationEnd(this)));
+        }
+
+        public interface IAnimationListener : Runtime.IJavaObject
+        {
+            void OnAnimationEnd(Animation animation);
+            void OnAnimationRepeat(Animation animation);
+            void OnAnimationStart(Animation animation);
+        }
+    }
+
+    public class TranslateAnimation : Animation
+    {
+        public TranslateAnimation(float fromXDelta, float toXDelta, float fromYDelta, float toYDelta) { }
+    }
+}
+
+namespace Android.Widget
+{
+    using Android.Views;
+
+    public enum ToastLength { Short = 0, Long = 1 }
+
+    public class Toast : Java.Lang.Object
+    {
+        readonly string text;
+        Toast(string text) { this.text = text; }
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+        public void Show() => Host.Print("toast: " + text);
+    }
+
+    public class TextView : View
+    {
+        string text = "";
+        public TextView(Context context) : base(context) { }
+        public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
+        public string Text
+        {
+            get => text;
+            set { SetText(value); AfterTextChanged?.Invoke(this, new Android.Text.AfterTextChangedEventArgs()); }
+        }
+        internal void SetText(string value) => text = value ?? "";
+        public void SetTypeface(Graphics.Typeface tf, Graphics.TypefaceStyle style) { }
+    }
+
+    public class EditText : TextView { public EditText(Context context) : base(context) { } }
+    public class Button : TextView { public Button(Context context) : base(context) { } }
+
+    public class CompoundButton : Button
+    {
+        bool isChecked;
+        IOnCheckedChangeListener listener;
+        public CompoundButton(Context context) : base(context) { }
+        public bool Checked
+        {
+            get => isChecked;
+            set { if (isChecked == value) return; isChecked = value; listener?.OnCheckedChanged(this, value); }
+        }
+        public void SetOnCheckedChangeListener(IOnCheckedChangeListener l) => listener = l;
+        public override bool PerformClick()
+        {
+            if (!Enabled) return false;
+            Checked = !Checked;
+            base.PerformClick();
+            return true;
+        }
+
+        public interface IOnCheckedChangeListener : Runtime.IJavaObject { void OnCheckedChanged(CompoundButton buttonView, bool isChecked); }
+    }
+
+    public class CheckBox : CompoundButton { public CheckBox(Context context) : base(context) { } }
+    public class ProgressBar : View { public ProgressBar(Context context) : base(context) { } }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public int Image { get; private set; }
+        public int Alpha { get; private set; } = 255;
+        public void SetImageResource(int resId) => Image = resId;
+        public void SetAlpha(int alpha) => Alpha = alpha;
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public new class LayoutParams : ViewGroup.LayoutParams { public LayoutParams(int w, int h) : base(w, h) { } }
+    }
+
+    public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
+    public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
+
+    public interface IAdapter : Runtime.IJavaObject
+    {
+        int Count { get; }
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
+    public interface IListAdapter : IAdapter { }
+
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
+    {
+        internal event Action Changed;
+        public abstract int Count { get; }
+        public abstract Java.Lang.Object GetItem(int position);
+        public abstract long GetItemId(int position);
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+        public void NotifyDataSetChanged() => Changed?.Invoke();
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context) { }
+        public int FirstVisiblePosition => 0;
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+
+        internal void OnItemClick(View view, int position) =>
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, position));
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
+    }
+
+    public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
+    {
+        protected AdapterView(Context context) : base(context) { }
+        public abstract T Adapter { get; set; }
+    }
+
+    public abstract class AbsListView : AdapterView<IListAdapter>
+    {
+        protected AbsListView(Context context) : base(context) { }
+        public int PointToPosition(int x, int y) => Children.ToList().FindIndex(c => c.Contains(x, y));
+    }
+
+    /// <summary>Rows are made by the adapter's GetView, each laid out 100 pixels high.</summary>
+    public class ListView : AbsListView
+    {
+        IListAdapter adapter;
+        public ListView(Context context) : base(context) { }
+        public override IListAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is BaseAdapter old) old.Changed -= Rebuild;
+                adapter = value;
+                if (adapter is BaseAdapter b) b.Changed += Rebuild;
+                Rebuild();
+            }
+        }
+
+        void Rebuild()
+        {
+            var old = Children.ToList();
+            RemoveAllViewsInLayout();
+            for (int i = 0; adapter != null && i < adapter.Count; i++)
+            {
+                var row = adapter.GetView(i, i < old.Count ? old[i] : null, this);
+                row.Layout(0, i * 100, Width, i * 100 + 100);
+                AddView(row);
+            }
+        }
+
+        public void ClickRow(int position) => OnItemClick(GetChildAt(position), position);
+    }
+}
+
+namespace Android.Hardware
+{
+    public enum CameraFacing { Back = 0, Front = 1 }
+
+    public class Camera : Java.Lang.Object
+    {
+        public static int NumberOfCameras => Host.Features.Contains("android.hardware.camera") ? 1 : 0;
+        internal static Camera Opened;
+        internal ApxLabs.FastAndroidCamera.INonMarshalingPreviewCallback PreviewCallback;
+        internal readonly Queue<ApxLabs.FastAndroidCamera.FastJavaByteArray> Buffers = new Queue<ApxLabs.FastAndroidCamera.FastJavaByteArray>();
+        internal bool Previewing;
+        internal Action<byte[], int, int> FrameSink;
+        Parameters parameters = new Parameters();
+
+        static string image;
+        static byte[] frame;
+        static Size frameSize;
+
+        /// <summary>What the camera looks at: an image file, or nothing.</summary>
+        public static void PointAt(string file)
+        {
+            lock (typeof(Camera)) { image = file; frame = null; }
+        }
+
+        static Camera()
+        {
+            new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    System.Threading.Thread.Sleep(250);
+                    var c = Opened;
+                    if (c != null && c.Previewing && image != null) Host.Post(c.Deliver);
+                }
+            }) { IsBackground = true, Name = "camera" }.Start();
+        }
+
+        /// <summary>The image drawn into a preview frame of the camera's size, as NV21 (grey: Y, then neutral UV).</summary>
+        static byte[] Nv21(Size size)
+        {
+            lock (typeof(Camera))
+            {
+                if (image == null) return null;
+                if (frame != null && frameSize.Width == size.Width && frameSize.Height == size.Height) return frame;
+                var nv21 = new byte[size.Width * size.Height * 3 / 2];
+                for (int i = size.Width * size.Height; i < nv21.Length; i++) nv21[i] = 128;
+                using (var src = new System.Drawing.Bitmap(image))
+                using (var bmp = new System.Drawing.Bitmap(size.Width, size.Height))
+                {
+                    using (var g = System.Drawing.Graphics.FromImage(bmp))
+                    {
+                        g.Clear(System.Drawing.Color.White);
+                        float scale = Math.Min((float)size.Width / src.Width, (float)size.Height / src.Height);
+                        g.DrawImage(src, (size.Width - src.Width * scale) / 2, (size.Height - src.Height * scale) / 2, src.Width * scale, src.Height * scale);
+                    }
+                    var bits = bmp.LockBits(new System.Drawing.Rectangle(0, 0, size.Width, size.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    var bgra = new byte[size.Width * size.Height * 4];
+                    System.Runtime.InteropServices.Marshal.Copy(bits.Scan0, bgra, 0, bgra.Length);
+                    bmp.UnlockBits(bits);
+                    for (int i = 0; i < size.Width * size.Height; i++)
+                        nv21[i] = (byte)((bgra[i * 4 + 2] * 299 + bgra[i * 4 + 1] * 587 + bgra[i * 4] * 114) / 1000);
+                }
+                frameSize = size;
+                return frame = nv21;
+            }
+        }
+
+        void Deliver()
+        {
+            if (!Previewing) return;
+            var size = parameters.PreviewSize;
+            var nv21 = Nv21(size);
+            if (nv21 == null) return;
+            if (FrameSink != null) { FrameSink(nv21, size.Width, size.Height); return; }
+            var callback = PreviewCallback;
+            ApxLabs.FastAndroidCamera.FastJavaByteArray buffer;
+            lock (Buffers) { if (callback == null || Buffers.Count == 0) return; buffer = Buffers.Dequeue(); }
+            if (buffer.Bytes.Length < nv21.Length) return; // as Android does, a frame too large for the buffer drops it
+            Array.Copy(nv21, buffer.Bytes, nv21.Length);
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(buffer);
+            try { callback.OnPreviewFrame(System.Runtime.InteropServices.GCHandle.ToIntPtr(handle), this); }
+            finally { handle.Free(); }
+        }
+
+        public static Camera Open(int cameraId)
+        {
+            if (cameraId >= NumberOfCameras || Opened != null) throw new Java.Lang.RuntimeException("Fail to connect to camera service");
+            return Opened = new Camera();
+        }
+
+        public static void GetCameraInfo(int cameraId, CameraInfo cameraInfo) { cameraInfo.Orientation = 90; cameraInfo.Facing = CameraFacing.Back; }
+
+        public Parameters GetParameters() => parameters;
+        public void SetParameters(Parameters p) => parameters = p;
+        public void SetDisplayOrientation(int degrees) { }
+        public void SetPreviewDisplay(Views.ISurfaceHolder holder) { }
+        public void SetPreviewCallback(IPreviewCallback cb) { if (cb == null) PreviewCallback = null; }
+        public void StartPreview() => Previewing = true;
+        public void StopPreview() => Previewing = false;
+        public void AutoFocus(IAutoFocusCallback cb) => Host.Post(() => cb.OnAutoFocus(true, this));
+        public void Release() { Previewing = false; PreviewCallback = null; if (Opened == this) Opened = null; }
+
+        public interface IPreviewCallback : Runtime.IJavaObject { }
+        public interface IAutoFocusCallback : Runtime.IJavaObject { void OnAutoFocus(bool success, Camera camera); }
+
+        public class CameraInfo : Java.Lang.Object
+        {
+            public int Orientation;
+            public CameraFacing Facing;
+        }
+
+        public class Size : Java.Lang.Object
+        {
+            public Size(int w, int h) { Width = w; Height = h; }
+            public int Width;
+            public int Height;
+        }
+
+        public class Parameters : Java.Lang.Object
+        {
+            public const string FlashModeOff = "off";
+            public const string FlashModeTorch = "torch";
+            public string FlashMode { get; set; }
+            public string FocusMode { get; set; }
+            public Graphics.ImageFormatType PreviewFormat => Graphics.ImageFormatType.Nv21;
+            public Size PreviewSize { get; private set; } = new Size(640, 360);
+            public IList<Size> SupportedPreviewSizes { get; } = new List<Size> { new Size(640, 360) };
+            public IList<string> SupportedFlashModes { get; } = new List<string> { FlashModeOff, FlashModeTorch };
+            public IList<int[]> SupportedPreviewFpsRange { get; } = new List<int[]> { new[] { 15000, 30000 } };
+            public void SetPreviewSize(int width, int height) => PreviewSize = new Size(width, height);
+            public void SetPreviewFpsRange(int min, int max) { }
+        }
+    }
+}
+
+namespace Android.Locations
+{
+    public enum Accuracy { Fine = 1, Coarse = 2 }
+    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+    public enum Power { NoRequirement = 0 }
+
+    public class Criteria : Java.Lang.Object
+    {
+        public Accuracy Accuracy { get; set; }
+        public Power PowerRequirement { get; set; }
+    }
+
+    public class Location : Java.Lang.Object
+    {
+        public Location(string provider) { Provider = provider; }
+        public string Provider { get; }
+        public float Accuracy { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public long Time { get; set; }
+    }
+
+    public interface ILocationListener : Runtime.IJavaObject
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, Availability status, Bundle extras);
+    }
+
+    public class LocationChangedEventArgs : EventArgs { public LocationChangedEventArgs(Location location) { Location = location; } public Location Location { get; } }
+    public class ProviderDisabledEventArgs : EventArgs { public ProviderDisabledEventArgs(string provider) { Provider = provider; } public string Provider { get; } }
+    public class ProviderEnabledEventArgs : EventArgs { public ProviderEnabledEventArgs(string provider) { Provider = provider; } public string Provider { get; } }
+    public class StatusChangedEventArgs : EventArgs { public StatusChangedEventArgs(string provider, Availability status, Bundle extras) { Provider = provider; Status = status; } public string Provider { get; } public Availability Status { get; } }
+
+    public class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps";
+        public const string NetworkProvider = "network";
+        internal static Location Last;
+        public static bool GpsEnabled = true;
+        static readonly List<ILocationListener> listeners = new List<ILocationListener>();
+
+        public string GetBestProvider(Criteria criteria, bool enabledOnly) => GpsEnabled || !enabledOnly ? GpsProvider : null;
+        public Location GetLastKnownLocation(string provider) => provider == GpsProvider ? Last : null;
+        public bool IsProviderEnabled(string provider) => provider == GpsProvider && GpsEnabled;
+        public bool SendExtraCommand(string provider, string command, Bundle extras) => true;
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) { lock (listeners) listeners.Add(listener); }
+        public void RemoveUpdates(ILocationListener listener) { lock (listeners) listeners.Remove(listener); }
+
+        /// <summary>A fix from the device's GPS, handed to every listener on the UI thread.</summary>
+        public static void Fix(double lat, double lon, float accuracy)
+        {
+            Last = new Location(GpsProvider) { Latitude = lat, Longitude = lon, Accuracy = accuracy, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+            List<ILocationListener> all;
+            lock (listeners) all = listeners.ToList();
+            foreach (var l in all) Host.Post(() => l.OnLocationChanged(Last));
+        }
+    }
+}
+
+namespace Android.Nfc
+{
+    public class NdefRecord : Java.Lang.Object
+    {
+        readonly byte[] payload;
+        public NdefRecord(string mime, byte[] payload) { MimeType = mime; this.payload = payload; }
+        public string MimeType { get; }
+        public byte[] GetPayload() => payload;
+    }
+
+    public class NdefMessage : Java.Lang.Object, IParcelable
+    {
+        readonly NdefRecord[] records;
+        public NdefMessage(params NdefRecord[] records) { this.records = records; }
+        public NdefRecord[] GetRecords() => records;
+    }
+
+    public class NfcAdapter : Java.Lang.Object
+    {
+        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
+        public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
+        public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
+        internal static App.PendingIntent Dispatch;
+        internal static IntentFilter[] Filters;
+
+        public static NfcAdapter GetDefaultAdapter(Context context) => Host.Features.Contains("android.hardware.nfc") ? new NfcAdapter() : null;
+
+        public void EnableForegroundDispatch(App.Activity activity, App.PendingIntent intent, IntentFilter[] filters, string[][] techLists) { Dispatch = intent; Filters = filters; }
+        public void DisableForegroundDispatch(App.Activity activity) { Dispatch = null; Filters = null; }
     }
 }
