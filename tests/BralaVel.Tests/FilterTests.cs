@@ -43,13 +43,13 @@ namespace BralaVel.Tests
             using (var phone = new Phone(server))
             {
                 var output = phone.Run(Phone.SignIn + ";type txtSearch ware;menu;tap btnDeselectAll;back;type txtSearch;tap btnSelectAll");
-                var searched = output.Substring(output.IndexOf("> type txtSearch ware"), output.IndexOf("> menu") - output.IndexOf("> type txtSearch ware"));
+                var searched = Phone.After(output, "type txtSearch ware");
                 Assert.Contains("\"Warehouse\"", searched);
                 Assert.DoesNotContain("\"Office\"", searched);
-                var menu = output.Substring(output.IndexOf("> tap btnDeselectAll"));
-                Assert.Contains("CheckBox checkbox [ ]", menu.Substring(0, menu.IndexOf("> back")));
-                Assert.Contains("Button btnSelectAll", menu.Substring(0, menu.IndexOf("> back")));
-                Assert.DoesNotContain("btnSelectAll", menu.Substring(menu.IndexOf("> back"), menu.IndexOf("> type") - menu.IndexOf("> back")));
+                var menu = Phone.After(output, "tap btnDeselectAll");
+                Assert.Contains("CheckBox checkbox [ ]", menu);
+                Assert.Contains("Button btnSelectAll", menu);
+                Assert.DoesNotContain("btnSelectAll", Phone.After(output, "back"));
                 Assert.DoesNotContain("[ ]", Phone.Last(output));
             }
         }

@@ -17,10 +17,10 @@ namespace BralaVel.Tests
             using (var phone = new Phone(server))
             {
                 var output = phone.Run(ToList + ";type editTextSearch gr;type editTextSearch zzz");
-                var list = output.Substring(output.IndexOf("> tap textScannerInOutLabel1"), output.IndexOf("> type editTextSearch gr") - output.IndexOf("> tap textScannerInOutLabel1"));
+                var list = Phone.After(output, "tap textScannerInOutLabel1");
                 var names = System.Text.RegularExpressions.Regex.Matches(list, "EmployeeName \"([^\"]+)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value);
                 Assert.Equal(new[] { "Aroha Ngata", "Ben Carter", "Dylan Brown", "Finn Taylor", "Grace Lee" }, names);
-                var searched = output.Substring(output.IndexOf("> type editTextSearch gr"), output.IndexOf("> type editTextSearch zzz") - output.IndexOf("> type editTextSearch gr"));
+                var searched = Phone.After(output, "type editTextSearch gr");
                 Assert.Contains("\"Grace Lee\"", searched);
                 Assert.DoesNotContain("\"Ben Carter\"", searched);
                 Assert.Contains("No employees found.", Phone.Last(output));

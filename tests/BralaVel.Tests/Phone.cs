@@ -92,6 +92,14 @@ namespace BralaVel.Tests
             }
         }
 
+        /// <summary>What the device printed for the first command that starts with these words, up to the next command.</summary>
+        public static string After(string output, string command)
+        {
+            int start = output.IndexOf("> " + command, StringComparison.Ordinal);
+            int end = output.IndexOf("\n> ", start + 1, StringComparison.Ordinal);
+            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
+        }
+
         /// <summary>The screen after the last command.</summary>
         public static string Last(string output) => output.Substring(output.LastIndexOf("\n> ", StringComparison.Ordinal) + 1);
 

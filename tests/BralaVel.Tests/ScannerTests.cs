@@ -29,7 +29,7 @@ namespace BralaVel.Tests
             {
                 var output = phone.Run(Phone.ToScanner + ";hint finish;nfc EMP-1002 text/plain;wait 2.5;nfc EMP-1002");
                 Assert.Equal(0, Beeps(output));
-                var plain = output.Substring(output.IndexOf("> nfc EMP-1002 text/plain"), output.LastIndexOf("> nfc") - output.IndexOf("> nfc EMP-1002 text/plain"));
+                var plain = Phone.After(output, "nfc EMP-1002 text/plain");
                 Assert.Contains("TextView textScannerInOutLabel1 \"5\"", plain);
                 Assert.Contains("TextView textNotification1 \"Ben Carter\"", Phone.Last(output));
                 Assert.Equal(0, phone.Scalar<int>("SELECT COUNT(*) FROM ClockEntry WHERE _EmployeeGUID = ?", server.Employee("Ben").ToString()));
@@ -45,7 +45,7 @@ namespace BralaVel.Tests
                 var aroha = phone.Badge("http://badges.example/EMP-1001");
                 var output = phone.Run(Phone.ToScanner + ";hint finish;camera " + phone.Badge("EMP-9999") + ";camera " + aroha + ";camera none;camera " + aroha);
                 Assert.Equal(1, Beeps(output));
-                var unknown = output.Substring(output.IndexOf("> camera"), output.IndexOf("> camera", output.IndexOf("> camera") + 1) - output.IndexOf("> camera"));
+                var unknown = Phone.After(output, "camera");
                 Assert.Contains("TextView textScannerInOutLabel1 \"5\"", unknown);
                 Assert.Contains("TextView textScannerInOutLabel1 \"4\"", Phone.Last(output));
             }
@@ -74,7 +74,7 @@ namespace BralaVel.Tests
             using (var phone = new Phone(server))
             {
                 var output = phone.Run(Phone.ToScanner + ";hint finish;tap iconContainerQr;wait 0.5;tap iconContainer1;wait 0.5");
-                var nfcOnly = output.Substring(output.IndexOf("> tap iconContainerQr"), output.IndexOf("> tap iconContainer1") - output.IndexOf("> tap iconContainerQr"));
+                var nfcOnly = Phone.After(output, "tap iconContainerQr");
                 Assert.Contains("labelDebugInfoNfc \"NFC Mode\"", nfcOnly);
                 Assert.Contains("labelDebugInfo \"QR Code Mode\"", Phone.Last(output));
             }
