@@ -73,9 +73,10 @@ namespace BralaVel
                         // department selection.
                         if (key != Guid.Empty)
                         {
-                            // Only employees, job cards and job instances are requested, each
-                            // since its last sync. Clocks and leave are switched off, and their
-                            // 1753-01-01 dates are placeholders that go unused.
+                            // The user is requested whole, employees, job cards and job instances
+                            // each since its last sync, and the latest clock entries since their
+                            // last download. The clocks and leave switches and their 1753-01-01
+                            // dates go unused.
                             ServerSync.Get.GetLatestData(
                                 authenticationKey: key,
                                 timeout: TimeSpan.FromSeconds(30),
