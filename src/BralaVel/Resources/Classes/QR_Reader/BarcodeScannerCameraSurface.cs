@@ -44,8 +44,8 @@ namespace BralaVel.Resources.Classes.QR_Reader {
 			int height = (int)DeviceDisplay.MainDisplayInfo.Height;
 
 			try {
-				// This opens a camera that is never released. If another camera is already open,
-				// Open throws, and the method falls back to the display size.
+				// This opens the camera to read its preview sizes and releases it again. If another
+				// camera is already open, Open throws, and the method falls back to the display size.
 				var openedCamera = Android.Hardware.Camera.Open(UserInterface.cameraId);
 				var size = CameraHelper.SelectLowestResolutionMatchingDisplayAspectRatio(openedCamera.GetParameters().SupportedPreviewSizes, width, height);
 				openedCamera.Release();
