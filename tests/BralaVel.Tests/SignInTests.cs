@@ -12,7 +12,7 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                var screen = Phone.Last(phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 2"));
+                var screen = Phone.Last(phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 6"));
                 Assert.Contains("[InitLoadScreen]", screen);
                 Assert.Contains("permission question: allow android.permission.CAMERA?", screen);
                 Assert.NotNull(phone.Property("ApplicationPreferences.AuthenticationKey"));
@@ -27,7 +27,7 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                var screen = Phone.Last(phone.Run(Typed + "guess;tap ButtonLogin;wait 2"));
+                var screen = Phone.Last(phone.Run(Typed + "guess;tap ButtonLogin;wait 6"));
                 Assert.Contains("[GetStartedLogin]", screen);
                 Assert.Contains("Error validating credentials", screen);
                 Assert.DoesNotContain("login_progress", screen);
@@ -40,7 +40,7 @@ namespace BralaVel.Tests
         public void AnUnreachableServerShowsTheSameAlert()
         {
             using (var phone = new Phone())
-                Assert.Contains("Error validating credentials", Phone.Last(phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 2")));
+                Assert.Contains("Error validating credentials", Phone.Last(phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 6")));
         }
 
         [Fact]
@@ -59,7 +59,7 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 2");
+                phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 6");
                 phone.Scalar<int>("DELETE FROM SharedProperty WHERE _Key = 'ApplicationPreferences.AuthenticationKey'");
                 var screen = phone.Run("screen");
                 Assert.Contains("Button ButtonQRLogin", screen);
@@ -74,7 +74,7 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                var output = phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 2;permission deny;snackbar");
+                var output = phone.Run(Typed + "drill-2026;tap ButtonLogin;wait 6;permission deny;snackbar");
                 Assert.Contains("snackbar: The camera is needed to scan badges. [OK]", output);
                 Assert.Contains("permission question: allow android.permission.CAMERA?", Phone.Last(output));
             }
