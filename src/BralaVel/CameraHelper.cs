@@ -79,9 +79,8 @@ namespace BralaVel
                     if (Math.Abs (elem.Height - targetHeight) < heightDiff) 
                     {
                         heightDiff = Math.Abs (elem.Height - targetHeight);
+                        result = elem;
                     }
-
-                    result = elem;
                 }
             }
 

@@ -83,8 +83,9 @@ namespace BralaVel
 
                     cb.Tag = item.departmentCode;
 
-                    // A recycled view gets the handler added again each time it is bound, so one
-                    // click can raise it more than once.
+                    // Removing before adding keeps a recycled row from firing the handler more
+                    // than once per click.
+                    cb.Click -= onCheckboxChecked;
                     cb.Click += onCheckboxChecked;
                 });
             }

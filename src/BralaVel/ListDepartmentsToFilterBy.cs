@@ -30,6 +30,8 @@ namespace BralaVel
 		private Dictionary<string, bool> departmentsChecked = new Dictionary<string, bool>();
 		private List<string> filteredDepartments = new List<string>();
         private DepartmentFragmentAdapter departmentsAdapter;
+        // Counts the Refresh calls, so only the newest one's result is shown.
+        private int refreshes;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -241,9 +243,10 @@ namespace BralaVel
 		/// </summary>
 		public void Refresh(string search = "")
 		{
+			int refresh = ++refreshes;
 			new Thread(new ThreadStart(delegate
 			{
-				filteredDepartments = activeDepartments;
+				var filteredDepartments = activeDepartments;
 				if (search != string.Empty)
 				{
 					filteredDepartments = filteredDepartments?.Where(a => (a.ToLower().Contains(search.ToLower()))).ToList();
@@ -262,9 +265,11 @@ namespace BralaVel
 				{
 					// An adapter is rebuilt on every refresh, all sharing departmentsChecked, so
 					// ticks survive filtering.
-					departmentsAdapter = new DepartmentFragmentAdapter(this, filteredDepartments.Distinct().ToList(), departmentsChecked, OnCheckboxChecked);
+					var adapter = new DepartmentFragmentAdapter(this, filteredDepartments.Distinct().ToList(), departmentsChecked, OnCheckboxChecked);
 					RunOnUiThread(() =>
 					{
+						if (refresh != refreshes) return;
+						departmentsAdapter = adapter;
 						FindViewById<ListView>(Resource.Id.lvDepartments).RemoveAllViewsInLayout();
 						FindViewById<ListView>(Resource.Id.lvDepartments).Adapter = departmentsAdapter;
 
@@ -277,6 +282,7 @@ namespace BralaVel
 					// No match, or no departments at all, shows the message in place of the list.
 					RunOnUiThread(() =>
 					{
+						if (refresh != refreshes) return;
 						FindViewById<TextView>(Resource.Id.tblMessage).Visibility = ViewStates.Visible;
 
 						FindViewById<ListView>(Resource.Id.lvDepartments).Visibility = ViewStates.Gone;

@@ -25,6 +25,8 @@ namespace BralaVel
         ListView listEmployeesClockedIn;
         TextView textListEmployeesClockedInZeroCountAlert;
         EmployeeClockedInFragmentAdapter employeeAdapter;
+        // Counts the Refresh calls, so only the newest one's result is shown.
+        int refreshes;
         int position;
         int listItemPosition;
 
@@ -84,15 +86,17 @@ namespace BralaVel
         public void Refresh(string search = "")
         {
             // Loads from the database on a background thread; all view changes go back through
-            // RunOnUiThread.
+            // RunOnUiThread, where a refresh that a newer one has overtaken changes nothing.
+            int refresh = ++refreshes;
             new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
-                employees = Employee.Find.AllClockedIn(AccountSettings.AccountDateTime);
+                var employees = Employee.Find.AllClockedIn(AccountSettings.AccountDateTime);
 
                 if (employees != null && employees.Count() > 0)
                 {
                     RunOnUiThread(() =>
                     {
+                        if (refresh != refreshes) return;
                         FindViewById<TextView>(Resource.Id.textListEmployeesClockedInZeroCountAlert).Visibility = ViewStates.Gone;
                     });
 
@@ -108,6 +112,7 @@ namespace BralaVel
                         {
                             RunOnUiThread(() =>
                             {
+                                if (refresh != refreshes) return;
                                 FindViewById<TextView>(Resource.Id.textListEmployeesClockedInZeroCountAlert).Text = "No employees found.";
 
                                 FindViewById<TextView>(Resource.Id.textListEmployeesClockedInZeroCountAlert).Visibility = ViewStates.Visible;
@@ -119,11 +124,16 @@ namespace BralaVel
                     // sorted list.
                     employees = employees.OrderBy(a => a.FullName).ToList();
 
-                    // Each refresh builds a new adapter, and with it a new 30-second timer.
-                    employeeAdapter = new EmployeeClockedInFragmentAdapter(this, employees);
-
                     RunOnUiThread(() =>
                     {
+                        if (refresh != refreshes) return;
+                        // The list and the adapter change together, so a swipe indexes the rows it
+                        // sees. Each refresh builds a new adapter, and with it a new 30-second
+                        // timer; the old adapter's timer is stopped.
+                        ListEmployeesClockedIn.employees = employees;
+                        employeeAdapter?.aTimer.Dispose();
+                        employeeAdapter = new EmployeeClockedInFragmentAdapter(this, employees);
+
                         FindViewById<ListView>(Resource.Id.listEmployeesClockedIn).RemoveAllViewsInLayout();
 
                         FindViewById<ListView>(Resource.Id.listEmployeesClockedIn).Adapter = employeeAdapter;
@@ -135,6 +145,7 @@ namespace BralaVel
                 {
                     RunOnUiThread(() =>
                     {
+                        if (refresh != refreshes) return;
                         FindViewById<ListView>(Resource.Id.listEmployeesClockedIn).Visibility = ViewStates.Gone;
                         FindViewById<TextView>(Resource.Id.textListEmployeesClockedInZeroCountAlert).Text = "0 employees clocked in on this device";
                         FindViewById<TextView>(Resource.Id.textListEmployeesClockedInZeroCountAlert).Visibility = ViewStates.Visible;
@@ -187,6 +198,12 @@ namespace BralaVel
             anim.Duration = 150;
             anim.SetAnimationListener(this);
             v.StartAnimation(anim);
+        }
+
+        protected override void OnDestroy()
+        {
+            employeeAdapter?.aTimer.Dispose();
+            base.OnDestroy();
         }
 
         public void OnAnimationStart(Animation animation)
@@ -336,7 +353,9 @@ namespace BralaVel
         Activity context;
 
         List<ListItemEmployee> items = new List<ListItemEmployee>();
-        List<TextView> textTimers = new List<TextView>();
+        // Each timer view, with the time its row's hours count from.
+        Dictionary<TextView, DateTime> textTimers = new Dictionary<TextView, DateTime>();
+        internal readonly System.Timers.Timer aTimer = new System.Timers.Timer(30000);
 
         /// <summary>
         /// Typefaces load once per adapter, not per row.
@@ -357,8 +376,6 @@ namespace BralaVel
 
             // Fires every 30 seconds on a thread-pool thread, not the UI thread; view updates go
             // through RunOnUiThread.
-            System.Timers.Timer aTimer = new System.Timers.Timer(30000);
-
             aTimer.Elapsed += OnUpdateHrsTimerElapsedEvent;
 
             aTimer.Enabled = true;
@@ -405,7 +422,9 @@ namespace BralaVel
                 TextView timer = view.FindViewById<TextView>(Resource.Id.textEmployeeClockedInListItemEmployeeTimer);
 
                 // A new listener is attached on every bind, including for recycled views. The Tag
-                // carries the employee GUID it acts on.
+                // carries the employee GUID it acts on. A recycled box may be another row's
+                // ticked one, so it starts unticked.
+                view.FindViewById<CheckBox>(Resource.Id.checkboxListItemEmployeeClockedIn).Checked = false;
                 view.FindViewById<CheckBox>(Resource.Id.checkboxListItemEmployeeClockedIn).SetOnCheckedChangeListener(new CheckedChangeListener(context));
                 view.FindViewById<CheckBox>(Resource.Id.checkboxListItemEmployeeClockedIn).Tag = item.employee._GUID;
 
@@ -418,17 +437,18 @@ namespace BralaVel
 
                 var mostRecentClockEntry = item.employee.MostRecentClockEntryOnDevice(dateTime);
 
+                // A person ticked off has no entries left: the row shows no box, and its hours
+                // count from now.
+                view.FindViewById<CheckBox>(Resource.Id.checkboxListItemEmployeeClockedIn).Visibility = mostRecentClockEntry == null ? ViewStates.Gone : ViewStates.Visible;
+
                 // Hours since the most recent clock entry, rounded to one decimal. For example, 95
                 // minutes gives "1.6h".
-                var duration = dateTime - mostRecentClockEntry.LocalTime;
+                var duration = dateTime - (mostRecentClockEntry?.LocalTime ?? dateTime);
 
                 timer.Text = Math.Round(duration.TotalHours, 1) + "h";
 
-                // Timer views are recycled, so each one is stored only once.
-                if (!textTimers.Contains(timer))
-                {
-                    textTimers.Add(timer);
-                }
+                // Timer views are recycled, so each counts from the row it shows now.
+                textTimers[timer] = dateTime - duration;
             }
 
             return view;
@@ -436,15 +456,15 @@ namespace BralaVel
 
         public void OnUpdateHrsTimerElapsedEvent(object source, System.Timers.ElapsedEventArgs e)
         {
-            foreach (var tvTimer in textTimers)
+            context.RunOnUiThread(() =>
             {
-                var duration = new TimeSpan(Int32.Parse(tvTimer.Text.Split(':')[0]), Int32.Parse(tvTimer.Text.Split(':')[1]), Int32.Parse(tvTimer.Text.Split(':')[2]));
-
-                context.RunOnUiThread(() =>
+                foreach (var tvTimer in textTimers)
                 {
-                    tvTimer.Text = Math.Round(duration.Add(new TimeSpan(0, 0, 1)).TotalHours, 1) + "h";
-                });
-            }
+                    var duration = AccountSettings.AccountDateTime - tvTimer.Value;
+
+                    tvTimer.Key.Text = Math.Round(duration.TotalHours, 1) + "h";
+                }
+            });
         }
     }
 

@@ -30,6 +30,8 @@ namespace BralaVel
 		private List<JobInstance> filteredJobs = new List<JobInstance>();
         private bool showUnassigned;
         private ProjectFragmentAdapter jobInstancesAdapter;
+        // Counts the Refresh calls, so only the newest one's result is shown.
+        private int refreshes;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -71,6 +73,7 @@ namespace BralaVel
 
             activeJobs = new List<JobInstance>();
             jobsChecked = new Dictionary<Guid, bool>();
+            showUnassigned = false;
 
 			foreach (var employee in clockedInEmployees)
             {
@@ -256,9 +259,10 @@ namespace BralaVel
 
 		public void Refresh(string search = "")
 		{
+			int refresh = ++refreshes;
 			new Thread(new ThreadStart(delegate
 			{
-				filteredJobs = activeJobs;
+				var filteredJobs = activeJobs;
 				if (search != string.Empty)
 				{
 					// Case-insensitive substring match on the job name.
@@ -278,9 +282,11 @@ namespace BralaVel
                 if (filteredJobs?.Count > 0)
 				{
 					// The shared jobsChecked dictionary keeps ticks across refreshes and searches.
-					jobInstancesAdapter = new ProjectFragmentAdapter(this, filteredJobs.Distinct().ToList(), jobsChecked, OnCheckboxChecked);
+					var adapter = new ProjectFragmentAdapter(this, filteredJobs.Distinct().ToList(), jobsChecked, OnCheckboxChecked);
 					RunOnUiThread(() =>
 					{
+						if (refresh != refreshes) return;
+						jobInstancesAdapter = adapter;
 						FindViewById<ListView>(Resource.Id.lvJobs).RemoveAllViewsInLayout();
 						FindViewById<ListView>(Resource.Id.lvJobs).Adapter = jobInstancesAdapter;
 
@@ -292,6 +298,7 @@ namespace BralaVel
 				{
 					RunOnUiThread(() =>
 					{
+						if (refresh != refreshes) return;
 						FindViewById<TextView>(Resource.Id.tblMessage).Visibility = ViewStates.Visible;
 
 						FindViewById<ListView>(Resource.Id.lvJobs).Visibility = ViewStates.Gone;

@@ -403,9 +403,8 @@ namespace BralaVel {
 						rect.X = squareWidth;
 						rect.Width = width - squareWidth * 2;
 					}
-					// The copy is one byte shorter than the frame. PlanarYUVLuminanceSource reads
-					// only the Y plane, which is well within this length.
-					byte[] data2 = new byte[barcodeImage.Count - 1];
+					// PlanarYUVLuminanceSource reads only the Y plane of the copied frame.
+					byte[] data2 = new byte[barcodeImage.Count];
 					barcodeImage.CopyTo(data2, 0);
 
 					var binBitmap =	new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(new PlanarYUVLuminanceSource(data2, width, height, rect.Left, rect.Top, rect.Width, rect.Height, false)));			
@@ -424,8 +423,9 @@ namespace BralaVel {
 				}
 
 				catch (ReaderException) {
-					// ReaderException means no code was found in the frame. This path re-registers
-					// the callback without returning this frame's buffer to the camera queue.
+					// ReaderException means no code was found in the frame. The buffer goes back to
+					// the camera queue here too.
+					camera.AddCallbackBuffer(barcodeImage);
 					StartMarshalingCameraPreviewCallback();
                     return;
 				}

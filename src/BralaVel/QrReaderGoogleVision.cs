@@ -117,15 +117,14 @@ namespace BralaVel
 
             try 
             {
-                // Start errors are swallowed, and onCameraInitialised is raised after this whether
-                // or not the camera started.
+                // onCameraInitialised is raised only once the camera has started.
                 cameraSource.Start(surfaceView.Holder);
+                onCameraInitialised?.Invoke();
             } 
-            catch 
+            catch (Exception ex)
             { 
+                ErrorLogging.SendError(ex);
             }
-
-            onCameraInitialised?.Invoke();
         }
 
         public override void SurfaceDestroyed (ISurfaceHolder holder) 
@@ -177,6 +176,8 @@ namespace BralaVel
 
         public override void Release () 
         {
+            cameraSource?.Release ();
+            barcodeDetector?.Release ();
         }
     }
 }

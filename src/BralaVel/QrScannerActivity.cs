@@ -233,12 +233,12 @@ namespace BralaVel
         }
 
         /// <summary>
-        /// The layout and camera are only built once per activity instance. Recreate gives a new
-        /// instance, with scanner null again.
+        /// The layout and camera are only built once per activity instance, in either mode.
+        /// Recreate gives a new instance, with notificationTimer null again.
         /// </summary>
         void InitialiseUserInterface()
         {
-            if (scanner == null)
+            if (notificationTimer == null)
             {
                 InitCameraScanner();
             }

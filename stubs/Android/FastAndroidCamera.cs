@@ -17,7 +17,7 @@ namespace ApxLabs.FastAndroidCamera
         public FastJavaByteArray(int length) { Bytes = new byte[length]; }
         public FastJavaByteArray(IntPtr handle, bool readOnly) { Bytes = ((FastJavaByteArray)GCHandle.FromIntPtr(handle).Target).Bytes; }
         public int Count => Bytes.Length;
-        public void CopyTo(byte[] array, int arrayIndex) => Array.Copy(Bytes, 0, array, arrayIndex, Math.Min(Bytes.Length, array.Length - arrayIndex));
+        public void CopyTo(byte[] array, int arrayIndex) => Array.Copy(Bytes, 0, array, arrayIndex, Bytes.Length);
     }
 
     public static class CameraExtensions

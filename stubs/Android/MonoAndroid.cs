@@ -253,6 +253,7 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
+        public void StopSelf() => StopService(new Content.Intent(this, GetType()));
     }
 
     [Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }

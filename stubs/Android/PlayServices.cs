@@ -84,6 +84,7 @@ namespace Android.Gms.Vision
         internal IProcessor Processor;
         public bool IsOperational => Host.PlayServices == "working";
         public void SetProcessor(IProcessor processor) => Processor = processor;
+        public void Release() => Processor = null;
         internal abstract IEnumerable<Java.Lang.Object> Detect(byte[] nv21, int width, int height);
 
         /// <summary>A frame from the camera: what is found in it goes to this detector's processor.</summary>
@@ -135,6 +136,7 @@ namespace Android.Gms.Vision
         }
 
         public void Stop() { camera?.Release(); camera = null; }
+        public void Release() => Stop();
 
         public class Builder : Java.Lang.Object
         {

@@ -33,10 +33,13 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                var screen = Phone.Last(phone.Run(ToList + ";tap listEmployeesClockedIn 1 checkboxListItemEmployeeClockedIn"));
+                var output = phone.Run(ToList + ";tap listEmployeesClockedIn 1 checkboxListItemEmployeeClockedIn;swipe listEmployeesClockedIn 2 right");
                 Assert.Equal(0, Entries(phone, server, "Ben"));
                 Assert.NotEqual(0, Entries(phone, server, "Aroha"));
-                Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(screen, "CheckBox checkboxListItemEmployeeClockedIn").Count);
+                Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(Phone.After(output, "tap listEmployeesClockedIn"), "CheckBox checkboxListItemEmployeeClockedIn").Count);
+                // the rows bound again after a swipe: Ben's still has no box
+                Assert.DoesNotContain("uncaught", output);
+                Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(Phone.Last(output), "CheckBox checkboxListItemEmployeeClockedIn").Count);
             }
         }
 
@@ -100,9 +103,11 @@ namespace BralaVel.Tests
             using (var phone = new Phone(server))
             {
                 var output = phone.Run("permission grant android.permission.ACCESS_FINE_LOCATION;permission grant android.permission.ACCESS_COARSE_LOCATION;" + ToList
-                    + ";tap parentLayoutListEmployeesClockedInActivity;tap buttonListActiveEmployeesClockAllOut;wait 1;back;gps -36.85 174.76 8;wait 1");
+                    + ";tap parentLayoutListEmployeesClockedInActivity;tap buttonListActiveEmployeesClockAllOut;wait 1;back;gps -36.85 174.76 8;wait 1;home;wait 185");
                 Assert.Contains("wake lock acquired", output);
                 Assert.Equal(5, phone.Scalar<int>("SELECT COUNT(*) FROM ClockEntry WHERE _ClockAction = 20 AND _Latitude = '-36.85'"));
+                // three minutes on, in the background, the service ends and lets the phone sleep
+                Assert.Contains("wake lock released", Phone.After(output, "wait 185"));
             }
         }
     }

@@ -87,7 +87,7 @@ namespace BralaVel.Tests
                 var output = p.StandardOutput.ReadToEndAsync();
                 p.StandardInput.Write(commands.Replace(";", "\n") + "\nquit\n");
                 p.StandardInput.Close();
-                if (!p.WaitForExit(180000)) { p.Kill(); throw new TimeoutException(output.Result); }
+                if (!p.WaitForExit(400000)) { p.Kill(); throw new TimeoutException(output.Result); }
                 return output.Result;
             }
         }

@@ -73,9 +73,10 @@ namespace BralaVel.Tests
             using (var server = new TestServer())
             using (var phone = new Phone(server))
             {
-                var output = phone.Run(Phone.ToScanner + ";hint finish;tap iconContainerQr;wait 0.5;tap iconContainer1;wait 0.5");
+                var output = phone.Run(Phone.ToScanner + ";hint finish;tap iconContainerQr;wait 0.5;nfc EMP-1001;tap iconContainer1;wait 0.5");
                 var nfcOnly = Phone.After(output, "tap iconContainerQr");
                 Assert.Contains("labelDebugInfoNfc \"NFC Mode\"", nfcOnly);
+                Assert.Contains("TextView textNotification1 \"Aroha Ngata\"", Phone.After(output, "nfc EMP-1001"));
                 Assert.Contains("labelDebugInfo \"QR Code Mode\"", Phone.Last(output));
             }
         }

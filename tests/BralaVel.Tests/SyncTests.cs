@@ -95,6 +95,78 @@ namespace BralaVel.Tests
         }
 
         [Fact]
+        public void AfterADownloadEachPersonsMostRecentEntryIsTheirLatest()
+        {
+            using (var server = InProcess.FreshData())
+            {
+                Download(SignIn(), Start);
+                // Chloe clocked in, then out
+                Assert.Equal((int)ClockEntry.ClockAction.Out, ClockEntry.Find.MostRecentEntry(server.Employee("Chloe").ToString())._ClockAction);
+            }
+        }
+
+        [Fact]
+        public void ADailyRuleWithNoDateComesDownWithTheUser()
+        {
+            const string rule = "<InterfaceOptions><FeaturePermissions><FeaturePermission><Id>5a3e0000-0000-4000-8000-0000000000f1</Id><Status>available</Status><Feature>Contactless</Feature><Permission>FullAccess</Permission><DayOfWeek>Daily</DayOfWeek><SpecificDate xsi:nil=\"true\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" /><MinutesFromMidnight>0</MinutesFromMidnight></FeaturePermission></FeaturePermissions></InterfaceOptions>";
+            using (InProcess.FreshData(data => data.Replace("</AppPrefs>", rule + "</AppPrefs>")))
+            {
+                DatabaseHelper.connection.Execute("DELETE FROM FeaturePermission");
+                Download(SignIn(), Start);
+                Assert.True(AccountSettings.ForceContactlessProjectAndActivityTagging);
+            }
+        }
+
+        [Fact]
+        public void AJobCardsStatusGoesBackUpAsItCameDown()
+        {
+            using (InProcess.FreshData(data => data.Replace("<Status>available</Status>\n      <JobJobCardType>", "<Status>suspended</Status>\n      <JobJobCardType>")))
+            {
+                Download(SignIn(), Start);
+                Assert.Equal(RecordStatus.suspended, JobContext.Find.ByGUID("5a3e0000-0000-4000-8000-0000000000c8").ToPublicInfo().Status);
+            }
+        }
+
+        [Fact]
+        public void AnOlderPushedClockEntryLeavesTheSyncedOne()
+        {
+            using (var server = InProcess.FreshData())
+            {
+                Download(SignIn(), Start);
+                var entry = ClockEntry.Find.MostRecentEntry(server.Employee("Aroha").ToString());
+                var older = new PushNotificationsHelper.PnClockEntryData { GUID = entry.GUID, ClockAction = ClockEntry.ClockAction.Out, ClockDateTime = entry.LocalTime, EmployeeGUID = entry.EmployeeGUID, LastModifiedUtc = new DateTime(entry._ModifiedUtc).AddMinutes(-1) };
+                PushNotificationsHelper.pushNotificationData.Push(new PushNotificationsHelper.pushNotificationData(older, PushNotificationsHelper.DataTypeFlags.pnClockEntry));
+                Assert.Equal((int)ClockEntry.ClockAction.In, ClockEntry.Find.ByGUID(entry._GUID)._ClockAction);
+            }
+        }
+
+        [Fact]
+        public void AnOlderCopyOfAnActivityCodeLeavesTheNewerOne()
+        {
+            var _ = InProcess.App;
+            var id = Guid.NewGuid();
+            ActivityCode.InsertOrUpdate(id, Guid.Empty, 0, "A1", "Newer", "", "False", "", 200);
+            ActivityCode.InsertOrUpdate(id, Guid.Empty, 0, "A1", "Older", "", "False", "", 100);
+            Assert.Equal("Newer", ActivityCode.Find.ByGUID(id.ToString())._Name);
+        }
+
+        [Fact]
+        public void DeviceActionsCountOnlyWithinTheGivenTime()
+        {
+            var _ = InProcess.App;
+            var action = Guid.NewGuid().ToString();
+            foreach (var minutesAgo in new[] { 60, 1 })
+                DatabaseHelper.Insert(new DeviceAction { _GUID = Guid.NewGuid().ToString(), _IsSynced = "True", _Action = action, _DateTimeUtc = DateTime.UtcNow.AddMinutes(-minutesAgo).Ticks });
+            Assert.Equal(1, DeviceAction.Find.CountByMessageIdWithinTimespan(action, TimeSpan.FromMinutes(5)));
+        }
+
+        [Fact]
+        public void SamoaTimeIsThirteenHoursAheadOfUtc()
+        {
+            Assert.Equal(TimeSpan.FromHours(13), TimeZoneInfoHelper.WindowsTimeZoneInfoIDToOlsonTimeZone("Samoa Standard Time").GetUtcOffset(new DateTime(2026, 7, 1)));
+        }
+
+        [Fact]
         public void AfterADownloadOldSyncedEntriesGoUnlessTheyAreSomeonesLatest()
         {
             const string old = "5a3e0000-0000-4000-8000-00000000ffff";

@@ -32,10 +32,9 @@ namespace com.mobile.api
                 });
         }
 
-        static object syncLock;
+        static object syncLock = new object();
         /// <summary>
-        /// The lock object is created lazily without synchronization. Two threads arriving together
-        /// on first use could each lock a different object.
+        /// The lock object is made with the class, so every sync locks the same one.
         /// </summary>
         static object _syncLock
         {

@@ -325,7 +325,8 @@ namespace com.mobile.api
                 com.bralavel.mobile.shared.DataClasses.JobContext newItem = new com.bralavel.mobile.shared.DataClasses.JobContext();
                 newItem._GUID = item.Id.ToString();
                 newItem._AccountGuid = com.bralavel.mobile.shared.AccountSettings.AccountGuid.ToString();
-                newItem._RecordStatus = System.Convert.ToInt16(item.Status);
+                // Through the shared code map, as ToPublicInfo reads it back on upload.
+                newItem._RecordStatus = (short)item.Status.ToInt();
                 // Underlying enum value of the card type; ToJobCardType on upload reads 0 as
                 // static and 1 as dynamic.
                 newItem._ContextType = System.Convert.ToInt16(item.JobJobCardType);
@@ -378,7 +379,7 @@ namespace com.mobile.api
                     com.bralavel.mobile.shared.DataClasses.JobInstance newJob = new com.bralavel.mobile.shared.DataClasses.JobInstance();
                     newJob._GUID = job.Id.ToString();
                     newJob._IsSynced = System.Boolean.TrueString;
-                    newJob._RecordStatus = System.Convert.ToInt16(job.Status);
+                    newJob._RecordStatus = (short)job.Status.ToInt();
                     newJob._OwnerGUID = job.OwnerId.ToString();
                     // An instance without a job card gets an empty guid and an empty job name.
                     newJob._ContextGUID = job.Jobcard != null ? job.Jobcard.Id.ToString() : Guid.Empty.ToString();

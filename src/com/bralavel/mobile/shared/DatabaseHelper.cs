@@ -18,6 +18,7 @@ namespace com.bralavel.mobile.shared
         #region Connection
 
         private static SQLiteConnection _connection = null;
+        private static readonly object connectionLock = new object();
 
         /// <summary>
         /// Skips during peak hours when runOffPeakOnly is set, and when the last recorded clean is
@@ -58,17 +59,18 @@ namespace com.bralavel.mobile.shared
         }
 
         /// <summary>
-        /// Opened lazily on first use. FullMutex lets SQLite serialize calls from several threads
-        /// on this one handle, and the final true stores DateTime values as ticks.
+        /// Opened lazily on first use, by one thread at a time. FullMutex lets SQLite serialize
+        /// calls from several threads on this one handle, and the final true stores DateTime values
+        /// as ticks.
         /// </summary>
         internal static SQLiteConnection connection
         {
             get
             {
-                if (_connection == null)
+                lock (connectionLock)
                 {
-
-                    Retry.Do(() => { _connection = new SQLiteConnection(PathToDatabase, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, true); });
+                    if (_connection == null)
+                        Retry.Do(() => { _connection = new SQLiteConnection(PathToDatabase, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, true); });
                 }
 
                 return _connection;
@@ -105,13 +107,15 @@ namespace com.bralavel.mobile.shared
 
         /// <summary>
         /// Runs the upgrade only when the stored version code differs from the build.
-        /// ValidateSchema calls back into this method after onSuccess, and that nested call does
-        /// nothing only because onSuccess has already stored the new code.
+        /// ValidateSchema calls back into this method after onSuccess; that nested call on the
+        /// same thread does nothing, so an upgrade that fails is tried again on the next check.
         /// </summary>
+        [ThreadStatic] static bool checkingAppVersion;
         public static void CheckAppVersionAndUpdateDatabaseAccordingly()
         {
-            if (ApplicationPreferences.AppVersionCode != DeviceInfo.GetBuildVersionCode())
+            if (!checkingAppVersion && ApplicationPreferences.AppVersionCode != DeviceInfo.GetBuildVersionCode())
             {
+                checkingAppVersion = true;
                 ValidateSchema(
               onSuccess: () =>
               {
@@ -135,6 +139,7 @@ namespace com.bralavel.mobile.shared
               {
                   ErrorLogging.SendError(ex);
               });
+                checkingAppVersion = false;
             }
 
 
@@ -162,9 +167,9 @@ namespace com.bralavel.mobile.shared
                 DropTableSafely<DataClasses.FeaturePermission>();
                 DropTableSafely<DataClasses.HardwarePreference>();
 
-                // With null callbacks, schema errors are not reported here; this call also runs
-                // the version check.
-                ValidateSchema(onSuccess: null, onError: null);
+                // Schema errors are thrown on to onError below; this call also runs the version
+                // check.
+                ValidateSchema(onSuccess: null, onError: ex => throw ex);
 
                 ApplicationPreferences.AuthenticationKey = authenticationKey;
                 ApplicationPreferences.DeviceUniqueID = deviceUniqueID;

@@ -27,7 +27,7 @@ namespace com.bralavel.mobile.shared
             prop.Name = "Code Location";
             prop.Value = location;
 
-            SendError(ex, isFatal);
+            SendError(ex, isFatal, new Dictionary<string, string> { { prop.Name, prop.Value } });
         }
 
         /// <param name="ex">The exception that was thrown</param>
@@ -61,7 +61,7 @@ namespace com.bralavel.mobile.shared
 
             if(ex == null)
                 return;
-            else if (!(Debugging.DebugMode || ignoredMessages.Contains(ex.Message)))
+            else if (!(Debugging.DebugMode || ignoredMessages.Contains(ex.Message) || HasReachedMaxErrors()))
             {
                 Crashes.TrackError(ex, properties);
             }

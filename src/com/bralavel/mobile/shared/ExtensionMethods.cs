@@ -191,7 +191,7 @@ namespace com.bralavel.mobile.shared
                                                        {"Romance Standard Time", "Europe/Paris"},
                                                        {"Central European Standard Time", "Europe/Sarajevo"},
                                                        {"Mauritius Standard Time", "Indian/Mauritius"},
-                                                       {"Samoa Standard Time", "Pacific/Niue"},
+                                                       {"Samoa Standard Time", "Pacific/Apia"},
                                                        {"New Zealand Standard Time", "Pacific/Auckland"},
                                                        {"Fiji Standard Time", "Pacific/Fiji"},
                                                        {"Central Pacific Standard Time", "Pacific/Guadalcanal"},
@@ -222,10 +222,10 @@ namespace com.bralavel.mobile.shared
         internal static void Beep()
         {
             // Playback starts on a new thread each time, so Beep returns without waiting for the
-            // sound.
+            // sound. The player is made on the first beep.
             new System.Threading.Thread(() => 
             {
-                p.Start();
+                (p = p ?? Android.Media.MediaPlayer.Create(Android.App.Application.Context, BralaVel.Resource.Raw.scan_beep)).Start();
             }).Start();
         }
     }

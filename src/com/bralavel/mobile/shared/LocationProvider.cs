@@ -32,10 +32,13 @@ namespace com.bralavel.mobile.shared
 
 
         /// <summary>
-        /// Null entries are dropped. The list is read here without taking threadLock.
+        /// Null entries are dropped. The list is read under threadLock, as fixes are added.
         /// </summary>
-        public static List<LocationUnit> CachedLocations() => 
-            RecentLocations.Where(loc => null != loc).ToList();
+        public static List<LocationUnit> CachedLocations()
+        {
+            lock (threadLock)
+                return RecentLocations.Where(loc => null != loc).ToList();
+        }
 
         public static List<LocationUnit> CachedLocations(DateTime from, DateTime to) => 
             CachedLocations()?.Where(x => x.utc >= from && x.utc <= to)?.ToList();
@@ -133,8 +136,9 @@ namespace com.bralavel.mobile.shared
 
         private static void OnLocationFound(Xamarin.Essentials.Location location)
         {
-            // Accuracy.Value throws when the platform gives no accuracy. The catch-all handler in
-            // RequestCurrentLocation catches that.
+            // A fix the platform gives no accuracy for can't be weighed, and is not recorded.
+            if (null == location.Accuracy)
+                return;
             OnLocationFound(new LocationUnit((decimal)location.Longitude, (decimal)location.Latitude, (int)location.Accuracy.Value, location.Timestamp.UtcDateTime));
         }
 
@@ -185,9 +189,9 @@ namespace com.bralavel.mobile.shared
             // callback stays registered.
             StopFusedLocationUpdates();
             StartFusedLocationUpdates(duration);
-            // A poll that started within the last duration window is still running, so only StopAt
-            // and the fused request are renewed and a second loop is not started.
-            if (null != pollingStarted && pollingStarted >= (DateTime.UtcNow - duration))
+            // A poll still running, however long it was extended, is not started again: only StopAt
+            // and the fused request are renewed.
+            if (null != pollingStarted)
                 return;
             Reset();
             // A cancelled source can't be reused, so a new one is made before the loop starts.
@@ -195,17 +199,23 @@ namespace com.bralavel.mobile.shared
             if (cancellationToken.IsCancellationRequested)
                 cancellationToken = new CancellationTokenSource();
             pollingStarted = DateTime.UtcNow;
+            // The loop keeps the source it started with, so a later StartPolling's new one
+            // doesn't keep a cancelled loop going.
+            var loopCancellation = cancellationToken;
             new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
                     new System.Threading.Tasks.Task(async () =>
                     {
                         // Each pass runs up to four requests, each bounded by interval, so the
                         // loop can overrun StopAt or a cancel by roughly that much.
-                        while (!cancellationToken.IsCancellationRequested && StopAt > DateTime.UtcNow)
+                        while (!loopCancellation.IsCancellationRequested && StopAt > DateTime.UtcNow)
                         {
                             await RequestCurrentLocation(interval);
                         }
-                        // Clearing pollingStarted lets the next StartPolling start a fresh loop.
+                        // Clearing pollingStarted lets the next StartPolling start a fresh loop. A
+                        // cancelled loop that a newer one has replaced leaves that one running.
+                        if (loopCancellation != cancellationToken)
+                            return;
                         OnStop();
                         StopFusedLocationUpdates();
                     }).Start();
@@ -311,7 +321,7 @@ namespace com.bralavel.mobile.shared
 
         public override void OnLocationAvailability(LocationAvailability locationAvailability)
         {
-            System.Console.WriteLine("FusedLocationProviderSample", "IsLocationAvailable: {0}", locationAvailability.IsLocationAvailable);
+            System.Console.WriteLine("FusedLocationProviderSample IsLocationAvailable: {0}", locationAvailability.IsLocationAvailable);
         }
 
         /// <summary>

@@ -239,8 +239,7 @@ namespace com.bralavel.mobile.shared
 
             /// <summary>
             /// Applies one decoded payload. A null argument does nothing. Every case breaks out of
-            /// the switch, so at most one store write happens per call, apart from the clock entry
-            /// path described below.
+            /// the switch, so at most one store write happens per call.
             /// </summary>
             public static void Push(pushNotificationData dataObj)
             {
@@ -268,21 +267,19 @@ namespace com.bralavel.mobile.shared
                                         oldEntry._EmployeeGUID = pnClockEntryData.EmployeeGUID.ToString();
                                         oldEntry._ContextEntryGUID = pnClockEntryData.ContextEntryGUID.ToString();
                                         oldEntry._JobCodeGUID = pnClockEntryData.JobCodeGUID.ToString();
-                                        // The stamp stored is the device's receipt time, not the
-                                        // payload's. The next payload takes this branch only if
-                                        // its LastModifiedUtc is at or after that moment.
-                                        oldEntry._ModifiedUtc = DateTime.UtcNow.Ticks;
+                                        // The stamp stored is the payload's, so the next payload
+                                        // takes this branch only if it was changed at or after it.
+                                        oldEntry._ModifiedUtc = pnClockEntryData.LastModifiedUtc.Ticks;
                                         DatabaseHelper.Update(oldEntry);
-                                        // Leaves the switch so the InsertOrUpdate below is not run
-                                        // as well.
-                                        break;
                                     }
+                                    // Leaves the switch: an older payload, or one for a row with
+                                    // unsynced local changes, is not applied at all.
+                                    break;
                                 }
 
-                                // Reached when there is no local row or the in-place update above
-                                // was not applied. That includes an older payload or unsynced
-                                // local changes.
-                                com.bralavel.mobile.shared.DataClasses.ClockEntry.InsertOrUpdate(pnClockEntryData.GUID, (short)pnClockEntryData.RecordStatus, (int)pnClockEntryData.ClockAction, pnClockEntryData.ClockDateTime, DateTime.UtcNow, pnClockEntryData.EmployeeGUID, pnClockEntryData.ContextEntryGUID, pnClockEntryData.JobCodeGUID, pnClockEntryData.ClockAuthority, pnClockEntryData.ClockAuthority, DateTime.UtcNow, DateTime.UtcNow, 0, 0, 0, 0);
+                                // Reached when there is no local row, or the local row has status
+                                // 60.
+                                com.bralavel.mobile.shared.DataClasses.ClockEntry.InsertOrUpdate(pnClockEntryData.GUID, (short)pnClockEntryData.RecordStatus, (int)pnClockEntryData.ClockAction, pnClockEntryData.ClockDateTime, DateTime.UtcNow, pnClockEntryData.EmployeeGUID, pnClockEntryData.ContextEntryGUID, pnClockEntryData.JobCodeGUID, pnClockEntryData.ClockAuthority, pnClockEntryData.ClockAuthority, pnClockEntryData.LastModifiedUtc, DateTime.UtcNow, 0, 0, 0, 0);
 
                                 break;
                             case DataTypeFlags.pnEmployee:
@@ -387,10 +384,11 @@ namespace com.bralavel.mobile.shared
                         tags.Add("Android");
 
                         // The token is saved below even when registration is skipped here. A later
-                        // call with the same token therefore registers only if forced.
+                        // call with the same token therefore registers only if forced. A failed
+                        // registration goes to the catch, and the token is not saved.
                         if (accountGuid != Guid.Empty && userGuid != Guid.Empty)
                         {
-                            hub.RegisterNativeAsync(token, tags);
+                            hub.RegisterNativeAsync(token, tags).Wait();
                         }
 
                         ApplicationPreferences.DeviceFirebaseMessagingregistrationId = token.ToString();

@@ -263,8 +263,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                 activityCode._DefaultKpiGUID = Guid.Empty.ToString();
                 activityCode._DefaultKpiTargetScore = 0.ToString();
                 activityCode._RequestCompletedUnits = _RequestCompletedUnits;
-                // _ModifiedUtc is not written here, so the stored timestamp keeps the value the
-                // row already had.
+                activityCode._ModifiedUtc = _ModifiedUtc;
                 activityCode._ParentContextGuid = _ParentContextGuid;
 
                 bool result = DatabaseHelper.Update(activityCode);
@@ -322,8 +321,6 @@ namespace com.bralavel.mobile.shared.DataClasses
 
             if (ActivityCode.Find.ByGUID(Id.ToString()) == null)
             {
-                // A new row is created without _ModifiedUtc, so it stays 0. The next update
-                // compares the incoming timestamp against 0 and will apply.
                 ActivityCode activityCode = new ActivityCode()
                 {
                     _GUID = Id.ToString(),
@@ -337,7 +334,8 @@ namespace com.bralavel.mobile.shared.DataClasses
                     _DefaultKpiGUID = Guid.Empty.ToString(),
                     _DefaultKpiTargetScore = 0.ToString(),
                     _RequestCompletedUnits = RequestCompletedUnits,
-                    _ParentContextGuid = ParentJobContextId
+                    _ParentContextGuid = ParentJobContextId,
+                    _ModifiedUtc = LastModifiedUtc
                 };
 
                 if (DatabaseHelper.Insert(activityCode))

@@ -366,7 +366,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             /// <returns></returns>
             public static ClockEntry MostRecentEntry(string _employeeGUID)
             {
-                return DatabaseHelper.Query<ClockEntry>("SELECT * FROM ClockEntry WHERE _EmployeeGUID=? ORDER BY _ClockUtcDateTime DESC", _employeeGUID).FirstOrDefault();
+                return DatabaseHelper.Query<ClockEntry>("SELECT * FROM ClockEntry WHERE _EmployeeGUID=? ORDER BY _ClockDateTimeUtc DESC", _employeeGUID).FirstOrDefault();
             }
         }
         #endregion // Finding Existing Records

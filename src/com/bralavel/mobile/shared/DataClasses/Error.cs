@@ -166,9 +166,8 @@ namespace com.bralavel.mobile.shared.DataClasses
                     var limit = 10;
                     errorsToSendToCloud = new List<Error>(System.Linq.Enumerable.Take(errorsToSendToCloud, limit));
 
-                    // The send delegate's bool result is ignored; only an exception makes SyncUp
-                    // return false.
-                    sendErrorsEntriesToWebService(apiAuthenticationKey, errorsToSendToCloud, connectionTimeout);
+                    // A failed send, or an exception, makes SyncUp return false.
+                    if (!sendErrorsEntriesToWebService(apiAuthenticationKey, errorsToSendToCloud, connectionTimeout)) return false;
                 }
                 
                 success = true;

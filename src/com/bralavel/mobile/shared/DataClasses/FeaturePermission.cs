@@ -232,7 +232,7 @@ namespace com.bralavel.mobile.shared.DataClasses
         /// <summary>
         /// Applies a synced record. A new record is stored only when it is available, so deleted
         /// records that were never seen locally are not created. Known records are updated whatever
-        /// their status. specificDate is cast without a null check, so a null value throws.
+        /// their status. A null specificDate, as a recurring rule carries, is stored as 0 ticks.
         /// </summary>
         public static void InsertOrUpdate(Guid id, RecordStatus recordStatus, FeatureFlag feature, PermissionFlag permission, DaysOfWeek daysOfWeek, DateTime? specificDate, Int16 minutesFromMidnight)
         {
@@ -252,7 +252,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             permissions_for_current_scheduling_scope._Feature = (short)feature;
             permissions_for_current_scheduling_scope._Permission = (short)permission;
             permissions_for_current_scheduling_scope._DaysOfWeek = (short)daysOfWeek;
-            permissions_for_current_scheduling_scope._SpecificDateInTicks = ((DateTime)specificDate).Ticks;
+            permissions_for_current_scheduling_scope._SpecificDateInTicks = specificDate?.Ticks ?? 0;
             permissions_for_current_scheduling_scope._MinutesFromMidnight = minutesFromMidnight;
 
             if (elementIsNewToDatabase == false)

@@ -329,7 +329,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 
         public bool IsDeleted()
         {
-            if (this._RecordStatus == (short)RecordStatus.deleted)
+            if (this._RecordStatus == RecordStatus.deleted.ToInt())
             {
                 return true;
             }

@@ -169,7 +169,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             _jobInstance._ModifiedUtc = _LastModifiedUtc;
 
             if (_JobName == "") //If no value is provided, get it from the parent 
-                _JobName = JobContext.Find.JobName(_GUID);
+                _jobInstance._jobName = JobContext.Find.JobName(_ContextGUID);
 
             bool successful = DatabaseHelper.Insert(_jobInstance);
             if (successful) OnTableDataChanged(null);
@@ -258,7 +258,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                 existing._ModifiedUtc = _LastModifiedUtc;
 
                 if (existing._jobName == "") //If no value is provided, get it from the parent 
-                    existing._jobName = JobContext.Find.JobName(_GUID);
+                    existing._jobName = JobContext.Find.JobName(_ContextGUID);
 
                 bool successful = DatabaseHelper.Update(existing);
                 if (successful) OnTableDataChanged(null);
@@ -800,7 +800,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             }
             public static int CountByMessageIdWithinTimespan(string _Message, TimeSpan _Within)
             {
-                var documents = DatabaseHelper.Query<DeviceAction>("SELECT * FROM DeviceAction WHERE _Action=? AND _DateTimeUtc >=" + _Within.Ticks.ToString(), _Message);
+                var documents = DatabaseHelper.Query<DeviceAction>("SELECT * FROM DeviceAction WHERE _Action=? AND _DateTimeUtc >=?", _Message, (DateTime.UtcNow - _Within).Ticks);
                 return documents.Count;
             }
         }

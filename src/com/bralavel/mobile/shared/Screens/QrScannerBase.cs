@@ -257,15 +257,16 @@ namespace com.bralavel.mobile.shared.Screens {
         }
 
         /// <summary>
-        /// The flag is cleared only after the update has returned. If the update throws, the flag
-        /// stays set and the next pass tries again.
+        /// The flag is cleared before the update, so a change flagged while it runs is drawn on the
+        /// next pass. If the update throws, the flag is set again and the next pass tries again.
         /// </summary>
         private void UpdateUIAndResetFlag(ref bool isDirtyFlag, Action updateMethod)
         {
             if (isDirtyFlag)
             {
-                updateMethod();
                 isDirtyFlag = false;
+                try { updateMethod(); }
+                catch { isDirtyFlag = true; throw; }
             }
         }
     }

@@ -182,25 +182,27 @@ namespace com.bralavel.mobile.shared.Services
             {
                 com.mobile.api.ServerSync.SyncUp(true, false, TimeSpan.FromSeconds(15));
 
-                this.OnDestroy();
+                StopSelf();
             }));
         }
 
         /// <summary>
         /// Adds the last known GPS and network fixes to the cache, skipping either when null, and
-        /// then fills entries waiting for a reading. On the early returns below the callback is
-        /// never passed on.
+        /// then fills entries waiting for a reading. On the early returns below no fix is added,
+        /// and the callback runs at once.
         /// </summary>
         [Obsolete]
         public static void UpdateGpsOnClockEntryRecords(Action onSuccessCallback)
         {
             if (!Gps.LocationPermissionsEnabled)
             {
+                onSuccessCallback?.Invoke();
                 return;
             }
 
             if (!((InterceptCustomLocalized.GlobalApplication)Android.App.Application.Context).IsResumed())
             {
+                onSuccessCallback?.Invoke();
                 return;
             }
 
