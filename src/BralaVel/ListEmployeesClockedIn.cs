@@ -443,12 +443,13 @@ namespace BralaVel
 
                 // Hours since the most recent clock entry, rounded to one decimal. For example, 95
                 // minutes gives "1.6h".
-                var duration = dateTime - (mostRecentClockEntry?.LocalTime ?? dateTime);
+                var since = mostRecentClockEntry?.LocalTime ?? dateTime;
+                var duration = dateTime - since;
 
                 timer.Text = Math.Round(duration.TotalHours, 1) + "h";
 
                 // Timer views are recycled, so each counts from the row it shows now.
-                textTimers[timer] = dateTime - duration;
+                textTimers[timer] = since;
             }
 
             return view;
@@ -458,9 +459,10 @@ namespace BralaVel
         {
             context.RunOnUiThread(() =>
             {
+                var dateTime = AccountSettings.AccountDateTime;
                 foreach (var tvTimer in textTimers)
                 {
-                    var duration = AccountSettings.AccountDateTime - tvTimer.Value;
+                    var duration = dateTime - tvTimer.Value;
 
                     tvTimer.Key.Text = Math.Round(duration.TotalHours, 1) + "h";
                 }
