@@ -59,7 +59,7 @@ namespace BralaVel
         {
             Android.Hardware.Camera.Size result = null;
             // set to a small value to avoid unnecessarily switching camera resolution
-            double aspectToler = 0.1d; 
+            double aspectTolerance = 0.1d; 
             // The target is height over width, while each candidate below is compared as width
             // over height.
             double targetRatio = displayHeight / displayWidth;
@@ -74,7 +74,7 @@ namespace BralaVel
                 double ratio = (double) elem.Width / elem.Height;
 
                 // required to preserve aspect ratio 
-                if (Math.Abs (ratio - targetRatio) <= aspectToler) 
+                if (Math.Abs (ratio - targetRatio) <= aspectTolerance) 
                 {
                     if (Math.Abs (elem.Height - targetHeight) < heightDiff) 
                     {

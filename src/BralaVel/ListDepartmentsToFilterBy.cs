@@ -181,12 +181,12 @@ namespace BralaVel
 		private void OnSelectAllButtonClick()
 		{
 			var toCheckOn = departmentsAdapter.departmentsChecked.Keys.ToList();
-			// The loop variable is a department code despite its name; both dictionaries are set
-			// because the adapter may hold a different dictionary after a refresh.
-			foreach (var jobGUID in toCheckOn)
+			// Both dictionaries are set because the adapter may hold a different dictionary after
+			// a refresh.
+			foreach (var departmentCode in toCheckOn)
 			{
-				departmentsAdapter.departmentsChecked[jobGUID] = true;
-				departmentsChecked[jobGUID] = true;
+				departmentsAdapter.departmentsChecked[departmentCode] = true;
+				departmentsChecked[departmentCode] = true;
 			}
 
 			Refresh();
@@ -195,10 +195,10 @@ namespace BralaVel
 		private void OnDeselectAllButtonClick()
 		{
 			var toCheckOn = departmentsAdapter.departmentsChecked.Keys.ToList();
-			foreach (var jobGUID in toCheckOn)
+			foreach (var departmentCode in toCheckOn)
 			{
-				departmentsAdapter.departmentsChecked[jobGUID] = false;
-				departmentsChecked[jobGUID] = false;
+				departmentsAdapter.departmentsChecked[departmentCode] = false;
+				departmentsChecked[departmentCode] = false;
 			}
 
 			Refresh();
@@ -295,11 +295,11 @@ namespace BralaVel
 		{
 			CheckBox checkbox = sender as CheckBox;
 
-			// The tag holds the department code set in the adapter, not a GUID.
-			string departmentGUID = (string)checkbox.Tag;
+			// The tag holds the department code set in the adapter.
+			string departmentCode = (string)checkbox.Tag;
 
-			departmentsChecked[departmentGUID] = checkbox.Checked;
-			departmentsAdapter.departmentsChecked[departmentGUID] = checkbox.Checked;
+			departmentsChecked[departmentCode] = checkbox.Checked;
+			departmentsAdapter.departmentsChecked[departmentCode] = checkbox.Checked;
 		}
 
 		protected void OnListItemClick(object sender, AdapterView.ItemClickEventArgs e)

@@ -131,7 +131,7 @@ namespace BralaVel
                         // sees. Each refresh builds a new adapter, and with it a new 30-second
                         // timer; the old adapter's timer is stopped.
                         ListEmployeesClockedIn.employees = employees;
-                        employeeAdapter?.aTimer.Dispose();
+                        employeeAdapter?.hoursTimer.Dispose();
                         employeeAdapter = new EmployeeClockedInFragmentAdapter(this, employees);
 
                         FindViewById<ListView>(Resource.Id.listEmployeesClockedIn).RemoveAllViewsInLayout();
@@ -202,7 +202,7 @@ namespace BralaVel
 
         protected override void OnDestroy()
         {
-            employeeAdapter?.aTimer.Dispose();
+            employeeAdapter?.hoursTimer.Dispose();
             base.OnDestroy();
         }
 
@@ -355,7 +355,7 @@ namespace BralaVel
         List<ListItemEmployee> items = new List<ListItemEmployee>();
         // Each timer view, with the time its row's hours count from.
         Dictionary<TextView, DateTime> textTimers = new Dictionary<TextView, DateTime>();
-        internal readonly System.Timers.Timer aTimer = new System.Timers.Timer(30000);
+        internal readonly System.Timers.Timer hoursTimer = new System.Timers.Timer(30000);
 
         /// <summary>
         /// Typefaces load once per adapter, not per row.
@@ -363,22 +363,22 @@ namespace BralaVel
         Typeface fReg = Typeface.CreateFromAsset(Application.Context.Assets, "OpenSans-Regular.ttf");
         Typeface fLite = Typeface.CreateFromAsset(Application.Context.Assets, "OpenSans-Light.ttf");
 
-        public EmployeeClockedInFragmentAdapter(Activity context, List<Employee> items)
+        public EmployeeClockedInFragmentAdapter(Activity context, List<Employee> employees)
         {
             this.context = context;
 
-            foreach (Employee employee in items)
+            foreach (Employee employee in employees)
             {
                 // Every item gets the same id, the employee count at construction, so ids do not
                 // tell rows apart.
-                this.items.Add(new ListItemEmployee(items.Count, employee));
+                items.Add(new ListItemEmployee(employees.Count, employee));
             }
 
             // Fires every 30 seconds on a thread-pool thread, not the UI thread; view updates go
             // through RunOnUiThread.
-            aTimer.Elapsed += OnUpdateHrsTimerElapsedEvent;
+            hoursTimer.Elapsed += OnUpdateHrsTimerElapsedEvent;
 
-            aTimer.Enabled = true;
+            hoursTimer.Enabled = true;
         }
 
         public void RemoveAt(int index)

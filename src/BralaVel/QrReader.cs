@@ -404,10 +404,10 @@ namespace BralaVel {
 						rect.Width = width - squareWidth * 2;
 					}
 					// PlanarYUVLuminanceSource reads only the Y plane of the copied frame.
-					byte[] data2 = new byte[barcodeImage.Count];
-					barcodeImage.CopyTo(data2, 0);
+					byte[] frameBytes = new byte[barcodeImage.Count];
+					barcodeImage.CopyTo(frameBytes, 0);
 
-					var binBitmap =	new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(new PlanarYUVLuminanceSource(data2, width, height, rect.Left, rect.Top, rect.Width, rect.Height, false)));			
+					var binBitmap =	new ZXing.BinaryBitmap(new ZXing.Common.HybridBinarizer(new PlanarYUVLuminanceSource(frameBytes, width, height, rect.Left, rect.Top, rect.Width, rect.Height, false)));			
 
 					//	Version 6642. The QR code must be 3-13 cm (1.2 - 5.2 inches) away from the camera for us to read
 					//	it. The strange thing is it is either 3 cms or 13 cms but there is

@@ -46,7 +46,7 @@ namespace BralaVel
         public DateTime lastSuccessfullScanUtc = DateTime.UtcNow;
         DateTime notification1Posted;
         DateTime drillStart;
-        DateTime dillEnd;
+        DateTime drillEnd;
         NfcAdapter _nfcAdapter;
         public List<KeyValuePair<string, DateTime>> ScanList = new List<KeyValuePair<string, DateTime>>();
 
@@ -297,7 +297,7 @@ namespace BralaVel
                 switch (UserInterface.userInterfaceType)
                 {
                     case UserInterface.Interfaces.QrCodeAndNfc:
-                        if (Services.IsGooglePlayServicesIsInstalled(context) && UserInterface.defaultBarcodeDetector == UserInterface.BarcodeDetectors.GoogleVision)
+                        if (Services.IsGooglePlayServicesInstalled(context) && UserInterface.defaultBarcodeDetector == UserInterface.BarcodeDetectors.GoogleVision)
                         {
                             scanner = new QrReaderGoogleVision(this, OnQrScan, FindViewById<SurfaceView>(Resource.Id.cameraView), UpdateFlashlightAndCameraIcons, OnBarcodeDetectorNotOperational);
                         }

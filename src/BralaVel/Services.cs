@@ -6,7 +6,7 @@ namespace BralaVel
 {
     class Services
     {
-        public static bool IsGooglePlayServicesIsInstalled(Context context)
+        public static bool IsGooglePlayServicesInstalled(Context context)
         {
             // Any result other than Success counts as not installed, including states the user
             // could resolve.

@@ -1121,9 +1121,9 @@ namespace com.mobile.api
                     List<DataClasses.ClockEntry> items = new List<DataClasses.ClockEntry>();
                     items.Add(item);
 
-                    var temp2 = ClockEntries(authenticationKey, items.Select(x => x.ToPublicInfo()).ToList(), updateIfAlreadyExists, connectionTimeout);
+                    var sent = ClockEntries(authenticationKey, items.Select(x => x.ToPublicInfo()).ToList(), updateIfAlreadyExists, connectionTimeout);
 
-                    if (temp2)
+                    if (sent)
                     {
                         // An entry still waiting for a better location stays unsynced even after a
                         // successful upload. It is sent again later with the improved position.
@@ -1136,7 +1136,7 @@ namespace com.mobile.api
                         DatabaseHelper.connection.Update(item);
                     }
 
-                    return temp2;
+                    return sent;
                 }
                 catch (System.Net.WebException)
                 { }

@@ -140,7 +140,7 @@ namespace com.mobile.api
             if (!header.DidSucceed) return null;
             if (this.results == null) return null;
 
-            List<com.bralavel.mobile.shared.DataClasses.ActivityCode> securities = new List<com.bralavel.mobile.shared.DataClasses.ActivityCode>();
+            List<com.bralavel.mobile.shared.DataClasses.ActivityCode> activityCodes = new List<com.bralavel.mobile.shared.DataClasses.ActivityCode>();
             foreach (ActivityPublicInfo item in this.results)
             {
                 com.bralavel.mobile.shared.DataClasses.ActivityCode newItem = new com.bralavel.mobile.shared.DataClasses.ActivityCode();
@@ -161,9 +161,9 @@ namespace com.mobile.api
                 // Value is read without a check, so a record with no last modified time throws and
                 // stops the whole conversion.
                 newItem._ModifiedUtc = item.LastModifiedUtc.Value.Ticks;
-                securities.Add(newItem);
+                activityCodes.Add(newItem);
             }
-            return securities;
+            return activityCodes;
         }
     }
     /// <summary>
@@ -244,7 +244,7 @@ namespace com.mobile.api
             if (!header.DidSucceed) return null;
             if (this.results == null) return null;
 
-            List<com.bralavel.mobile.shared.DataClasses.Employee> securities = new List<com.bralavel.mobile.shared.DataClasses.Employee>();
+            List<com.bralavel.mobile.shared.DataClasses.Employee> employees = new List<com.bralavel.mobile.shared.DataClasses.Employee>();
             foreach (EmployeePublicInfo item in this.results)
             { 
                 com.bralavel.mobile.shared.DataClasses.Employee newItem = new com.bralavel.mobile.shared.DataClasses.Employee();
@@ -261,9 +261,9 @@ namespace com.mobile.api
                 newItem._Qrl = item.Qrl;
                 newItem._DepartmentCode = item.Department;
                 newItem._ReferenceCode = item.PayrollId;
-                securities.Add(newItem);
+                employees.Add(newItem);
             }
-            return securities;
+            return employees;
         }
     }
     /// <summary>
@@ -286,7 +286,7 @@ namespace com.mobile.api
             if (!header.DidSucceed) return null;
             if (this.results == null) return null;
 
-            List<com.bralavel.mobile.shared.DataClasses.HashTag> securities = new List<com.bralavel.mobile.shared.DataClasses.HashTag>();
+            List<com.bralavel.mobile.shared.DataClasses.HashTag> hashTags = new List<com.bralavel.mobile.shared.DataClasses.HashTag>();
             foreach (HashtagPublicInfo item in this.results)
             {
                 com.bralavel.mobile.shared.DataClasses.HashTag newItem = new com.bralavel.mobile.shared.DataClasses.HashTag();
@@ -294,9 +294,9 @@ namespace com.mobile.api
                 newItem._RecordStatus = System.Convert.ToInt16(item.Status);
                 newItem._Tag = item.Tag;
                 newItem._Qrl = item.Qrl;
-                securities.Add(newItem);
+                hashTags.Add(newItem);
             }
-            return securities;
+            return hashTags;
         }
     }
     /// <summary>
@@ -319,7 +319,7 @@ namespace com.mobile.api
             if (!header.DidSucceed) return null;
             if (this.results == null) return null;
 
-            List<com.bralavel.mobile.shared.DataClasses.JobContext> securities = new List<com.bralavel.mobile.shared.DataClasses.JobContext>();
+            List<com.bralavel.mobile.shared.DataClasses.JobContext> jobCards = new List<com.bralavel.mobile.shared.DataClasses.JobContext>();
             foreach (JobcardPublicInfo item in this.results)
             {
                 com.bralavel.mobile.shared.DataClasses.JobContext newItem = new com.bralavel.mobile.shared.DataClasses.JobContext();
@@ -347,9 +347,9 @@ namespace com.mobile.api
                 // A card without a parent gets an empty guid, which the upload path checks for
                 // before it looks the parent up.
                 newItem._ParentContextGUID = item.Jobcard == null ? Guid.Empty.ToString() : item.Jobcard.Id.ToString();
-                securities.Add(newItem);
+                jobCards.Add(newItem);
             }
-            return securities;
+            return jobCards;
         }
     }
     /// <summary>

@@ -250,11 +250,11 @@ namespace com.bralavel.mobile.shared
             {
                 try
                 {
-                    var tmpIdReal = short.Parse(AccountSettings.GetDepreciatedOrNew("NotificationId", ""));
-                    // tmpIdReal + 1 is int arithmetic. After 32767 the stored "32768" fails
+                    var storedId = short.Parse(AccountSettings.GetDepreciatedOrNew("NotificationId", ""));
+                    // storedId + 1 is int arithmetic. After 32767 the stored "32768" fails
                     // short.Parse on the next read, and the counter restarts at 0.
-                    com.bralavel.mobile.shared.DataClasses.SharedProperty.Set("NotificationId", (tmpIdReal + 1).ToString());
-                    return tmpIdReal;
+                    com.bralavel.mobile.shared.DataClasses.SharedProperty.Set("NotificationId", (storedId + 1).ToString());
+                    return storedId;
                 }
                 catch
                 {

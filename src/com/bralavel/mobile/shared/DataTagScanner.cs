@@ -128,14 +128,14 @@ namespace com.bralavel.mobile.shared {
 
                         // Whether units must be collected is read before clocking out, since
                         // clocking may change the state ShouldCollectUnit depends on.
-                        bool needcollectUnitd = scanMode == ScanMode.Out ? employee.ShouldCollectUnit(AccountSettings.AccountDateTime) : false;
+                        bool needCollectUnits = scanMode == ScanMode.Out ? employee.ShouldCollectUnit(AccountSettings.AccountDateTime) : false;
 
                         // ScanMode values 10 and 20 are cast straight to ClockEntry.ClockAction,
                         // so the two enums must keep matching numbers.
                         var clockingResult = employee.ClockEmployeeInOrOut(InvokeOnMainThread, activityContext, selectedJobId, selectedActivityCode, (ClockEntry.ClockAction) scanMode);
 
                         if (clockingResult != null) {
-                            if (needcollectUnitd) {
+                            if (needCollectUnits) {
                                 OnPauseScanner?.Invoke(null);
                                 UnitsFeedbackUIHelper.ShowPrompt(InvokeOnMainThread, activityContext, clockingResult.Value, employee.FullName, true);
                             }

@@ -199,11 +199,11 @@ namespace com.bralavel.mobile.shared
             }
         }
 
-        internal static bool Insert(object objToUpdate)
+        internal static bool Insert(object objToInsert)
         {
             try
             {
-                Retry.DoWithLock(() => { connection.Insert(objToUpdate); }, connection, 500000, 5);
+                Retry.DoWithLock(() => { connection.Insert(objToInsert); }, connection, 500000, 5);
                 return true;
             }
             catch
@@ -212,11 +212,11 @@ namespace com.bralavel.mobile.shared
             }
         }
 
-        internal static bool Delete(object objToUpdate)
+        internal static bool Delete(object objToDelete)
         {
             try
             {
-                Retry.DoWithLock(() => { connection.Delete(objToUpdate); }, connection, 500000, 5);
+                Retry.DoWithLock(() => { connection.Delete(objToDelete); }, connection, 500000, 5);
                 return true;
             }
             catch

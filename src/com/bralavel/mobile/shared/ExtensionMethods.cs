@@ -27,14 +27,14 @@ namespace com.bralavel.mobile.shared
             // For example, 2 days, 3 hours and 5 minutes ago gives "2 Days, 3 Hours", with minutes
             // dropped. Under an hour, only whole minutes are shown, so 45 seconds gives "0
             // Minutes". Future times give negative parts.
-            TimeSpan spanSinceSignOut = DateTime.UtcNow - _utcDateTime;
+            TimeSpan age = DateTime.UtcNow - _utcDateTime;
 
-            if (spanSinceSignOut.TotalMinutes < 60) {
-                return spanSinceSignOut.Minutes + " Minutes";
-            } else if (spanSinceSignOut.TotalDays < 1) {
-                return spanSinceSignOut.Hours + " Hours " + spanSinceSignOut.Minutes + " Minutes";
+            if (age.TotalMinutes < 60) {
+                return age.Minutes + " Minutes";
+            } else if (age.TotalDays < 1) {
+                return age.Hours + " Hours " + age.Minutes + " Minutes";
             } else {
-                return spanSinceSignOut.Days + " Days, " + spanSinceSignOut.Hours + " Hours";
+                return age.Days + " Days, " + age.Hours + " Hours";
             }
         }
 
@@ -217,7 +217,7 @@ namespace com.bralavel.mobile.shared
 
     internal static class Sounds
     {
-        static Android.Media.MediaPlayer p;
+        static Android.Media.MediaPlayer player;
         
         internal static void Beep()
         {
@@ -225,7 +225,7 @@ namespace com.bralavel.mobile.shared
             // sound. The player is made on the first beep.
             new System.Threading.Thread(() => 
             {
-                (p = p ?? Android.Media.MediaPlayer.Create(Android.App.Application.Context, BralaVel.Resource.Raw.scan_beep)).Start();
+                (player = player ?? Android.Media.MediaPlayer.Create(Android.App.Application.Context, BralaVel.Resource.Raw.scan_beep)).Start();
             }).Start();
         }
     }

@@ -27,17 +27,17 @@ namespace com.bralavel.mobile.shared
             Location locationGpsProvider = null;
             Location locationCellProvider = null;
 
-            LocationManager LocationManager = Android.App.Application.Context.GetSystemService(Context.LocationService) as LocationManager;
+            LocationManager locationManager = Android.App.Application.Context.GetSystemService(Context.LocationService) as LocationManager;
             try
             {
                 // Provider errors are swallowed, which leaves that provider's fix null.
-                locationGpsProvider = LocationManager.GetLastKnownLocation(LocationManager.GpsProvider);
+                locationGpsProvider = locationManager.GetLastKnownLocation(LocationManager.GpsProvider);
             }
             catch { }
 
             try
             {
-                locationCellProvider = LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider);
+                locationCellProvider = locationManager.GetLastKnownLocation(LocationManager.NetworkProvider);
             }
             catch { }
 

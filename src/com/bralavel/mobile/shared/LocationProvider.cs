@@ -90,11 +90,11 @@ namespace com.bralavel.mobile.shared
             }
         }
 
-        private static CancellationTokenSource cancellationToken { get; set; } = new CancellationTokenSource();
+        private static CancellationTokenSource cancellationTokenSource { get; set; } = new CancellationTokenSource();
 
         public static void StopPolling()
         {
-            cancellationToken.Cancel();
+            cancellationTokenSource.Cancel();
             OnStop();
         }
 
@@ -196,12 +196,12 @@ namespace com.bralavel.mobile.shared
             Reset();
             // A cancelled source can't be reused, so a new one is made before the loop starts.
             // Otherwise the loop would exit at once.
-            if (cancellationToken.IsCancellationRequested)
-                cancellationToken = new CancellationTokenSource();
+            if (cancellationTokenSource.IsCancellationRequested)
+                cancellationTokenSource = new CancellationTokenSource();
             pollingStarted = DateTime.UtcNow;
             // The loop keeps the source it started with, so a later StartPolling's new one
             // doesn't keep a cancelled loop going.
-            var loopCancellation = cancellationToken;
+            var loopCancellation = cancellationTokenSource;
             new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
                     new System.Threading.Tasks.Task(async () =>
@@ -214,7 +214,7 @@ namespace com.bralavel.mobile.shared
                         }
                         // Clearing pollingStarted lets the next StartPolling start a fresh loop. A
                         // cancelled loop that a newer one has replaced leaves that one running.
-                        if (loopCancellation != cancellationToken)
+                        if (loopCancellation != cancellationTokenSource)
                             return;
                         OnStop();
                         StopFusedLocationUpdates();
@@ -260,20 +260,20 @@ namespace com.bralavel.mobile.shared
                 if (null != geolocation)
                     OnLocationFound(geolocation);
 
-                var request = new GeolocationRequest(GeolocationAccuracy.Lowest, timeout);
-                var geolocation1 = await Geolocation.GetLocationAsync(request, cancellationToken.Token);
-                if (null != geolocation1)
-                    OnLocationFound(geolocation1);
+                var lowestRequest = new GeolocationRequest(GeolocationAccuracy.Lowest, timeout);
+                var lowestLocation = await Geolocation.GetLocationAsync(lowestRequest, cancellationTokenSource.Token);
+                if (null != lowestLocation)
+                    OnLocationFound(lowestLocation);
 
-                var request2 = new GeolocationRequest(GeolocationAccuracy.Medium, timeout);
-                var geolocation2 = await Geolocation.GetLocationAsync(request2, cancellationToken.Token);
-                if (null != geolocation2)
-                    OnLocationFound(geolocation2);
+                var mediumRequest = new GeolocationRequest(GeolocationAccuracy.Medium, timeout);
+                var mediumLocation = await Geolocation.GetLocationAsync(mediumRequest, cancellationTokenSource.Token);
+                if (null != mediumLocation)
+                    OnLocationFound(mediumLocation);
 
-                var request3 = new GeolocationRequest(GeolocationAccuracy.High, timeout);
-                var geolocation3 = await Geolocation.GetLocationAsync(request3, cancellationToken.Token);
-                if (null != geolocation3)
-                    OnLocationFound(geolocation3);
+                var highRequest = new GeolocationRequest(GeolocationAccuracy.High, timeout);
+                var highLocation = await Geolocation.GetLocationAsync(highRequest, cancellationTokenSource.Token);
+                if (null != highLocation)
+                    OnLocationFound(highLocation);
             }
             catch (FeatureNotSupportedException fnsEx)
             {

@@ -88,8 +88,8 @@ namespace com.bralavel.mobile.shared.DataClasses
         {
             public static FeaturePermission ByGUID(string _Guid)
             {
-                var lstGroups = DatabaseHelper.Query<FeaturePermission>("SELECT * FROM FeaturePermission WHERE _GUID=?", _Guid);
-                if (lstGroups != null && lstGroups.Count > 0) return lstGroups[0];
+                var lstPermissions = DatabaseHelper.Query<FeaturePermission>("SELECT * FROM FeaturePermission WHERE _GUID=?", _Guid);
+                if (lstPermissions != null && lstPermissions.Count > 0) return lstPermissions[0];
                 return null;
             }
 
@@ -183,26 +183,26 @@ namespace com.bralavel.mobile.shared.DataClasses
                 if (lstPermissions == null) return null;
 
                 FeaturePermission permissions_for_current_scheduling_scope = null;
-                FeaturePermission hasDaily = null;
+                FeaturePermission candidate = null;
 
                 // get daily
                 permissions_for_current_scheduling_scope = permissions_for_current_scheduling_scope ?? GetPermission(lstPermissions, DaysOfWeek.Daily, dt);
 
                 // has weekend nad the day is the weekend? / or does not have a weekend but the day is the weekend?
-                hasDaily = GetPermission(lstPermissions, (dt.DayOfWeek != System.DayOfWeek.Saturday && dt.DayOfWeek != System.DayOfWeek.Sunday) ? DaysOfWeek.Weekdays : DaysOfWeek.Weekends, dt);
+                candidate = GetPermission(lstPermissions, (dt.DayOfWeek != System.DayOfWeek.Saturday && dt.DayOfWeek != System.DayOfWeek.Sunday) ? DaysOfWeek.Weekdays : DaysOfWeek.Weekends, dt);
                 // A null candidate compares false here, so it never replaces an existing pick; it
                 // is only assigned when nothing has been picked yet, which leaves null.
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                if (permissions_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = candidate;
 
                 // Maps System.DayOfWeek (Sunday = 0) to the single-day enum by adding one, so
                 // Sunday becomes 1 and Saturday 7. This relies on DaysOfWeek numbering single days
                 // that way.
-                hasDaily = GetPermission(lstPermissions, (DaysOfWeek)(((short)dt.DayOfWeek) + 1), dt);
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                candidate = GetPermission(lstPermissions, (DaysOfWeek)(((short)dt.DayOfWeek) + 1), dt);
+                if (permissions_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = candidate;
 
                 // has Specific Time
-                hasDaily = GetPermission(lstPermissions, dt);
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                candidate = GetPermission(lstPermissions, dt);
+                if (permissions_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = candidate;
 
                 return permissions_for_current_scheduling_scope;
             }
@@ -237,29 +237,29 @@ namespace com.bralavel.mobile.shared.DataClasses
         public static void InsertOrUpdate(Guid id, RecordStatus recordStatus, FeatureFlag feature, PermissionFlag permission, DaysOfWeek daysOfWeek, DateTime? specificDate, Int16 minutesFromMidnight)
         {
             // look up existing record
-            FeaturePermission permissions_for_current_scheduling_scope = Find.ByGUID(id.ToString());
-            // True when the record exists, which despite the name sends it down the update branch.
-            bool elementIsNewToDatabase = (permissions_for_current_scheduling_scope != null);
+            FeaturePermission record = Find.ByGUID(id.ToString());
+            // True when the record exists, which sends it down the update branch.
+            bool elementExistsInDatabase = (record != null);
 
-            if (permissions_for_current_scheduling_scope == null)
+            if (record == null)
             {
-                elementIsNewToDatabase = false;
-                permissions_for_current_scheduling_scope = new FeaturePermission();
+                elementExistsInDatabase = false;
+                record = new FeaturePermission();
             }
 
-            permissions_for_current_scheduling_scope._GUID = id.ToString();
-            permissions_for_current_scheduling_scope._RecordStatus = (short)recordStatus;
-            permissions_for_current_scheduling_scope._Feature = (short)feature;
-            permissions_for_current_scheduling_scope._Permission = (short)permission;
-            permissions_for_current_scheduling_scope._DaysOfWeek = (short)daysOfWeek;
-            permissions_for_current_scheduling_scope._SpecificDateInTicks = specificDate?.Ticks ?? 0;
-            permissions_for_current_scheduling_scope._MinutesFromMidnight = minutesFromMidnight;
+            record._GUID = id.ToString();
+            record._RecordStatus = (short)recordStatus;
+            record._Feature = (short)feature;
+            record._Permission = (short)permission;
+            record._DaysOfWeek = (short)daysOfWeek;
+            record._SpecificDateInTicks = specificDate?.Ticks ?? 0;
+            record._MinutesFromMidnight = minutesFromMidnight;
 
-            if (elementIsNewToDatabase == false)
+            if (elementExistsInDatabase == false)
             {
                 if (RecordStatus.available == recordStatus)
                 {
-                    if (DatabaseHelper.Insert(permissions_for_current_scheduling_scope))
+                    if (DatabaseHelper.Insert(record))
                     {
                         OnTableDataChanged();
                     }
@@ -267,7 +267,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             }
             else
             {
-                if (DatabaseHelper.Update(permissions_for_current_scheduling_scope))
+                if (DatabaseHelper.Update(record))
                 {
                     OnTableDataChanged();
                 }
@@ -284,16 +284,16 @@ namespace com.bralavel.mobile.shared.DataClasses
 
             try
             {
-                List<FeaturePermission> lstFollow = Find.All();
-                if (lstFollow == null || lstFollow.Count == 0) return true;
+                List<FeaturePermission> lstPermissions = Find.All();
+                if (lstPermissions == null || lstPermissions.Count == 0) return true;
 
-                if (lstFollow.Count > 0)
+                if (lstPermissions.Count > 0)
                 {
-                    foreach (FeaturePermission message in lstFollow.ToList())
+                    foreach (FeaturePermission permission in lstPermissions.ToList())
                     {
                         // Each row is fetched again by _GUID, and the delete goes through that
                         // fetched copy.
-                        FeaturePermission record = Find.ByGUID(message._GUID);
+                        FeaturePermission record = Find.ByGUID(permission._GUID);
                         if (record != null)
                         {
                             if (record.RecordStatus == RecordStatus.deleted)

@@ -80,8 +80,8 @@ namespace com.bralavel.mobile.shared.DataClasses
         {
             public static HardwarePreference ByGUID(string _Guid)
             {
-                var lstGroups = DatabaseHelper.Query<HardwarePreference>("SELECT * FROM HardwarePreference WHERE _GUID=?", _Guid);
-                if (lstGroups != null && lstGroups.Count > 0) return lstGroups[0];
+                var lstPreferences = DatabaseHelper.Query<HardwarePreference>("SELECT * FROM HardwarePreference WHERE _GUID=?", _Guid);
+                if (lstPreferences != null && lstPreferences.Count > 0) return lstPreferences[0];
                 return null;
             }
 
@@ -160,26 +160,26 @@ namespace com.bralavel.mobile.shared.DataClasses
                 List<HardwarePreference> lstPreferences = All(preferenceType);
                 if (lstPreferences == null) return null;
 
-                HardwarePreference permissions_for_current_scheduling_scope = null;
-                HardwarePreference hasDaily = null;
+                HardwarePreference preferences_for_current_scheduling_scope = null;
+                HardwarePreference candidate = null;
 
                 // get daily
-                permissions_for_current_scheduling_scope = permissions_for_current_scheduling_scope ?? GetPreference(lstPreferences, DaysOfWeek.Daily, dt);
+                preferences_for_current_scheduling_scope = preferences_for_current_scheduling_scope ?? GetPreference(lstPreferences, DaysOfWeek.Daily, dt);
 
                 // has weekend nad the day is the weekend? / or does not have a weekend but the day is the weekend?
-                hasDaily = GetPreference(lstPreferences,(dt.DayOfWeek != System.DayOfWeek.Saturday && dt.DayOfWeek != System.DayOfWeek.Sunday) ? DaysOfWeek.Weekdays : DaysOfWeek.Weekends, dt);
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                candidate = GetPreference(lstPreferences,(dt.DayOfWeek != System.DayOfWeek.Saturday && dt.DayOfWeek != System.DayOfWeek.Sunday) ? DaysOfWeek.Weekdays : DaysOfWeek.Weekends, dt);
+                if (preferences_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= preferences_for_current_scheduling_scope?.MinutesFromMidnight) preferences_for_current_scheduling_scope = candidate;
 
                 // System.DayOfWeek plus one gives the single-day value, with Sunday = 1 through
                 // Saturday = 7.
-                hasDaily = GetPreference(lstPreferences, (DaysOfWeek)(((short)dt.DayOfWeek) + 1), dt);
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                candidate = GetPreference(lstPreferences, (DaysOfWeek)(((short)dt.DayOfWeek) + 1), dt);
+                if (preferences_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= preferences_for_current_scheduling_scope?.MinutesFromMidnight) preferences_for_current_scheduling_scope = candidate;
 
                 // has Specific Time
-                hasDaily = GetPreference(lstPreferences, dt);
-                if (permissions_for_current_scheduling_scope == null || hasDaily?.MinutesFromMidnight >= permissions_for_current_scheduling_scope?.MinutesFromMidnight) permissions_for_current_scheduling_scope = hasDaily;
+                candidate = GetPreference(lstPreferences, dt);
+                if (preferences_for_current_scheduling_scope == null || candidate?.MinutesFromMidnight >= preferences_for_current_scheduling_scope?.MinutesFromMidnight) preferences_for_current_scheduling_scope = candidate;
 
-                return permissions_for_current_scheduling_scope;
+                return preferences_for_current_scheduling_scope;
             }
         }
 
@@ -207,29 +207,29 @@ namespace com.bralavel.mobile.shared.DataClasses
         public static void InsertOrUpdate(Guid id, RecordStatus recordStatus, PreferenceFlag preference, string preferenceValue, DaysOfWeek dayOfWeek, DateTime? specificDate, Int16 minutesFromMidnight)
         {
             // look up existing record
-            HardwarePreference preferences_for_current_scheduling_scope = Find.ByGUID(id.ToString());
+            HardwarePreference record = Find.ByGUID(id.ToString());
             // True means the row already exists and will be updated.
-            bool elementIsNewToDatabase = (preferences_for_current_scheduling_scope != null);
+            bool elementExistsInDatabase = (record != null);
 
-            if (preferences_for_current_scheduling_scope == null)
+            if (record == null)
             {
-                elementIsNewToDatabase = false;
-                preferences_for_current_scheduling_scope = new HardwarePreference();
+                elementExistsInDatabase = false;
+                record = new HardwarePreference();
             }
 
-            preferences_for_current_scheduling_scope._GUID = id.ToString();
-            preferences_for_current_scheduling_scope._RecordStatus = (short)recordStatus;
-            preferences_for_current_scheduling_scope._Preference = (short)preference;
-            preferences_for_current_scheduling_scope._PreferenceValue = preferenceValue;
-            preferences_for_current_scheduling_scope._DayOfWeek = (short)dayOfWeek;
-            preferences_for_current_scheduling_scope._SpecificDateInTicks = ((DateTime)specificDate).Ticks;
-            preferences_for_current_scheduling_scope._MinutesFromMidnight = minutesFromMidnight;
+            record._GUID = id.ToString();
+            record._RecordStatus = (short)recordStatus;
+            record._Preference = (short)preference;
+            record._PreferenceValue = preferenceValue;
+            record._DayOfWeek = (short)dayOfWeek;
+            record._SpecificDateInTicks = ((DateTime)specificDate).Ticks;
+            record._MinutesFromMidnight = minutesFromMidnight;
 
-            if (elementIsNewToDatabase == false)
+            if (elementExistsInDatabase == false)
             {
                 if (RecordStatus.available == recordStatus)
                 {
-                    if (DatabaseHelper.Insert(preferences_for_current_scheduling_scope))
+                    if (DatabaseHelper.Insert(record))
                     {
                         OnTableDataChanged();
                     }
@@ -237,7 +237,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             }
             else
             {
-                if (DatabaseHelper.Update(preferences_for_current_scheduling_scope))
+                if (DatabaseHelper.Update(record))
                 {
                     OnTableDataChanged();
                 }
@@ -253,14 +253,14 @@ namespace com.bralavel.mobile.shared.DataClasses
 
             try
             {
-                List<HardwarePreference> lstFollow = Find.All();
-                if (lstFollow == null || lstFollow.Count == 0) return true;
+                List<HardwarePreference> lstPreferences = Find.All();
+                if (lstPreferences == null || lstPreferences.Count == 0) return true;
 
-                if (lstFollow.Count > 0)
+                if (lstPreferences.Count > 0)
                 {
-                    foreach (HardwarePreference message in lstFollow.ToList())
+                    foreach (HardwarePreference preference in lstPreferences.ToList())
                     {
-                        HardwarePreference record = Find.ByGUID(message._GUID);
+                        HardwarePreference record = Find.ByGUID(preference._GUID);
                         if (record != null)
                         {
                             if (record.RecordStatus == RecordStatus.deleted)

@@ -29,8 +29,8 @@ namespace com.bralavel.mobile.shared.DataClasses
         {
             public static HashTag ByQrl(string _QRL)
             {
-                var lstGroups = DatabaseHelper.Query<HashTag>("SELECT * FROM HashTag WHERE _Qrl=?", _QRL);
-                if (lstGroups != null && lstGroups.Count > 0) return lstGroups[0];
+                var lstHashTags = DatabaseHelper.Query<HashTag>("SELECT * FROM HashTag WHERE _Qrl=?", _QRL);
+                if (lstHashTags != null && lstHashTags.Count > 0) return lstHashTags[0];
                 return null;
             }
 
@@ -41,8 +41,8 @@ namespace com.bralavel.mobile.shared.DataClasses
 
             public static HashTag ByGUID(string _Guid)
             {
-                var lstGroups = DatabaseHelper.Query<HashTag>("SELECT * FROM HashTag WHERE _GUID=?", _Guid);
-                if (lstGroups != null && lstGroups.Count > 0) return lstGroups[0];
+                var lstHashTags = DatabaseHelper.Query<HashTag>("SELECT * FROM HashTag WHERE _GUID=?", _Guid);
+                if (lstHashTags != null && lstHashTags.Count > 0) return lstHashTags[0];
                 return null;
             }
         }
@@ -175,26 +175,26 @@ namespace com.bralavel.mobile.shared.DataClasses
         /// </summary>
         public bool HitMe(Guid _guid, DateTime _localTime, DateTime _utcTime, Decimal _longitude, Decimal _latitude, Int64 _gpsAccuracy, Guid _authority, TimeSpan connectionTimeout)
         {
-            DataClasses.HashTagEntry newClockEntry = new DataClasses.HashTagEntry();
+            DataClasses.HashTagEntry newHashTagEntry = new DataClasses.HashTagEntry();
 
-            newClockEntry._GUID = _guid.ToString();
-            newClockEntry._RecordStatus = (int)DatabaseHelper.Records.Status.available;
-            newClockEntry._UserGUID = _authority.ToString();
-            newClockEntry._HashTagGUID = this._GUID;
-            newClockEntry._Longitude = _longitude.ToString();
-            newClockEntry._Latitude = _latitude.ToString();
+            newHashTagEntry._GUID = _guid.ToString();
+            newHashTagEntry._RecordStatus = (int)DatabaseHelper.Records.Status.available;
+            newHashTagEntry._UserGUID = _authority.ToString();
+            newHashTagEntry._HashTagGUID = this._GUID;
+            newHashTagEntry._Longitude = _longitude.ToString();
+            newHashTagEntry._Latitude = _latitude.ToString();
             // GPS accuracy is narrowed from Int64 to int.
-            newClockEntry._GpsAccuracy = (int)_gpsAccuracy;
-            newClockEntry._IsSynced = false.ToString();
-            newClockEntry._DateTimeLocal = _localTime.Ticks;
-            newClockEntry._DateTimeUtc = _utcTime.Ticks;
+            newHashTagEntry._GpsAccuracy = (int)_gpsAccuracy;
+            newHashTagEntry._IsSynced = false.ToString();
+            newHashTagEntry._DateTimeLocal = _localTime.Ticks;
+            newHashTagEntry._DateTimeUtc = _utcTime.Ticks;
 
-            DataClasses.HashTagEntry.Insert(newClockEntry);
+            DataClasses.HashTagEntry.Insert(newHashTagEntry);
 
             // The upload runs off the calling thread so that a slow connection, bounded by
             // connectionTimeout, does not block the scan.
             new Thread(() => {
-                com.mobile.api.ServerSync.Insert.HashtagHit(ApplicationPreferences.AuthenticationKey, newClockEntry, true, connectionTimeout);
+                com.mobile.api.ServerSync.Insert.HashtagHit(ApplicationPreferences.AuthenticationKey, newHashTagEntry, true, connectionTimeout);
             }).Start();
 
             return true;

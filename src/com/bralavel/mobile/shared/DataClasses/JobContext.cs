@@ -486,11 +486,11 @@ namespace com.bralavel.mobile.shared.DataClasses
                     // covers it if this push fails.
                     new System.Threading.Thread(() =>
                     {
-                        var allData = JobInstance.Find.ByGUID(newEntryGuid.ToString());
+                        var jobInstance = JobInstance.Find.ByGUID(newEntryGuid.ToString());
 
-                        if (allData != null)
+                        if (jobInstance != null)
                         {
-                            ServerSync.Insert.JobInstance(ApplicationPreferences.AuthenticationKey, allData.ToPublicInfo(), false, TimeSpan.FromSeconds(15));
+                            ServerSync.Insert.JobInstance(ApplicationPreferences.AuthenticationKey, jobInstance.ToPublicInfo(), false, TimeSpan.FromSeconds(15));
                         }
                     }).Start();
                 }
@@ -551,11 +551,10 @@ namespace com.bralavel.mobile.shared.DataClasses
 
         public static DateTime LastFullSync()
         {
-            var tU = GetLastSyncDown();
-            var td = GetLastSyncUp();
-            // Returns the earlier of the down-sync and up-sync times. The variable names are
-            // swapped: tU holds the down time.
-            return tU < td ? tU : td;
+            var lastDown = GetLastSyncDown();
+            var lastUp = GetLastSyncUp();
+            // Returns the earlier of the down-sync and up-sync times.
+            return lastDown < lastUp ? lastDown : lastUp;
         }
         #endregion
 

@@ -93,11 +93,11 @@ namespace com.bralavel.mobile.shared.DataClasses
                     if (jobContext != null && jobContext._Name != "")
                     {
                         _jobName = jobContext?._Name;
-                        var temp = JobInstance.Find.ByGUID(_GUID);
-                        if (temp != null)
+                        var stored = JobInstance.Find.ByGUID(_GUID);
+                        if (stored != null)
                         {
-                            temp._jobName = _jobName;
-                            Update(temp, temp.isSynced);
+                            stored._jobName = _jobName;
+                            Update(stored, stored.isSynced);
                         }
                     }
                 }
@@ -418,11 +418,11 @@ namespace com.bralavel.mobile.shared.DataClasses
                     {
                         foreach (var item in results.ToList())
                         {
-                            var __this = JobInstance.Find.ByGUID(item._GUID);
-                            if (__this != null)
+                            var stored = JobInstance.Find.ByGUID(item._GUID);
+                            if (stored != null)
                             {
-                                __this._IsSynced = true.ToString();
-                                DatabaseHelper.Update(__this);
+                                stored._IsSynced = true.ToString();
+                                DatabaseHelper.Update(stored);
                             }
                         }
                     }
@@ -573,18 +573,18 @@ namespace com.bralavel.mobile.shared.DataClasses
             List<Employee> incentivisedEmployees = new List<Employee>();
             foreach (var employee in employees.ToList())
             {
-                Employee __Employee = Employee.Find.ByGUID(employee._GUID);
-                if (__Employee != null)
+                Employee storedEmployee = Employee.Find.ByGUID(employee._GUID);
+                if (storedEmployee != null)
                 {
                     // Employees are clocked out and listed only when the context or job card asks
                     // for completed units. The returned list holds just those employees, so the
                     // caller can collect their units.
                     if (jobContext() != null && jobContext().RequestCompletedUnits || jobCard != null && jobCard.GetUnits)
                     {
-                        incentivisedEmployees.Add(__Employee);
-                        __Employee.ClockEmployeeInOrOut(mainUiThread, activityContext, Guid.Empty, Guid.Empty, ClockEntry.ClockAction.Out);
+                        incentivisedEmployees.Add(storedEmployee);
+                        storedEmployee.ClockEmployeeInOrOut(mainUiThread, activityContext, Guid.Empty, Guid.Empty, ClockEntry.ClockAction.Out);
                     }
-                    __Employee.ClockEmployeeInOrOut(mainUiThread, activityContext, Guid.Empty, Guid.Empty, ClockEntry.ClockAction.In);
+                    storedEmployee.ClockEmployeeInOrOut(mainUiThread, activityContext, Guid.Empty, Guid.Empty, ClockEntry.ClockAction.In);
                 }
             }
             return incentivisedEmployees;
@@ -665,12 +665,12 @@ namespace com.bralavel.mobile.shared.DataClasses
                                 || includeUnfinishedInDeletion) //And we are flagging to delete unfinished jobs too
                             {
                                 //we are ok to delete it, if it has already been synced to the server
-                                var __this = JobInstance.Find.ByGUID(item._GUID);
-                                if (__this != null && __this.isSynced)
+                                var stored = JobInstance.Find.ByGUID(item._GUID);
+                                if (stored != null && stored.isSynced)
                                 {
                                     //It's already been synced to the server.
                                     //We no longer need it here
-                                    DatabaseHelper.Delete(__this);
+                                    DatabaseHelper.Delete(stored);
                                 }
                             }
                         }
@@ -800,29 +800,29 @@ namespace com.bralavel.mobile.shared.DataClasses
             }
             public static int CountByMessageIdWithinTimespan(string _Message, TimeSpan _Within)
             {
-                var documents = DatabaseHelper.Query<DeviceAction>("SELECT * FROM DeviceAction WHERE _Action=? AND _DateTimeUtc >=?", _Message, (DateTime.UtcNow - _Within).Ticks);
-                return documents.Count;
+                var actions = DatabaseHelper.Query<DeviceAction>("SELECT * FROM DeviceAction WHERE _Action=? AND _DateTimeUtc >=?", _Message, (DateTime.UtcNow - _Within).Ticks);
+                return actions.Count;
             }
         }
 
         public static void Notify(DeviceActionMessageType actionType, TimeSpan connectionTimeout)
         {
-            string __strValue = "";
+            string actionName = "";
 
             switch (actionType)
             {
-                case DeviceActionMessageType.AIRPLANE_MODE_CHANGED: __strValue = "AIRPLANE_MODE_CHANGED"; break;
-                case DeviceActionMessageType.BATTERY_LOW: __strValue = "BATTERY_LOW"; break;
-                case DeviceActionMessageType.DEVICE_SHUT_DOWN_PERFORMED: __strValue = "DEVICE_SHUT_DOWN_PERFORMED"; break;
-                case DeviceActionMessageType.DEVICE_STORAGE_LOW: __strValue = "DEVICE_STORAGE_LOW"; break;
-                case DeviceActionMessageType.POWER_BUTTON_LONG_PRESS: __strValue = "POWER_BUTTON_LONG_PRESS"; break;
-                case DeviceActionMessageType.POWER_CONNECTED: __strValue = "POWER_CONNECTED"; break;
-                case DeviceActionMessageType.POWER_DISCONNECTED: __strValue = "POWER_DISCONNECTED"; break;
-                case DeviceActionMessageType.SCREEN_TURNED_OFF: __strValue = "SCREEN_TURNED_OFF"; break;
-                case DeviceActionMessageType.DEVICE_BOOT_COMPLETED: __strValue = "DEVICE_BOOT_COMPLETED"; break;
+                case DeviceActionMessageType.AIRPLANE_MODE_CHANGED: actionName = "AIRPLANE_MODE_CHANGED"; break;
+                case DeviceActionMessageType.BATTERY_LOW: actionName = "BATTERY_LOW"; break;
+                case DeviceActionMessageType.DEVICE_SHUT_DOWN_PERFORMED: actionName = "DEVICE_SHUT_DOWN_PERFORMED"; break;
+                case DeviceActionMessageType.DEVICE_STORAGE_LOW: actionName = "DEVICE_STORAGE_LOW"; break;
+                case DeviceActionMessageType.POWER_BUTTON_LONG_PRESS: actionName = "POWER_BUTTON_LONG_PRESS"; break;
+                case DeviceActionMessageType.POWER_CONNECTED: actionName = "POWER_CONNECTED"; break;
+                case DeviceActionMessageType.POWER_DISCONNECTED: actionName = "POWER_DISCONNECTED"; break;
+                case DeviceActionMessageType.SCREEN_TURNED_OFF: actionName = "SCREEN_TURNED_OFF"; break;
+                case DeviceActionMessageType.DEVICE_BOOT_COMPLETED: actionName = "DEVICE_BOOT_COMPLETED"; break;
             }
             // An action type not listed above is recorded with an empty action string.
-            Notify(__strValue, ApplicationPreferences.DeviceUniqueID.ToString(), AccountSettings.AccountDateTime, connectionTimeout);
+            Notify(actionName, ApplicationPreferences.DeviceUniqueID.ToString(), AccountSettings.AccountDateTime, connectionTimeout);
         }
 
         public static void Notify(string _action, string _deviceId, DateTime _localTime, TimeSpan _connectionTimeout)
@@ -863,11 +863,11 @@ namespace com.bralavel.mobile.shared.DataClasses
                         // the next call. The method always returns true.
                         if (ServerSync.Insert.DeviceBroadcastMessage(ApplicationPreferences.AuthenticationKey, item, false, connectionTimeout))
                         {
-                            var __this = DeviceAction.Find.ByGUID(item._GUID);
-                            if (__this != null)
+                            var stored = DeviceAction.Find.ByGUID(item._GUID);
+                            if (stored != null)
                             {
-                                __this._IsSynced = true.ToString();
-                                DatabaseHelper.Update(__this);
+                                stored._IsSynced = true.ToString();
+                                DatabaseHelper.Update(stored);
                             }
                         }
                     }

@@ -185,10 +185,10 @@ namespace com.bralavel.mobile.shared.Screens {
         /// </summary>
         protected void SyncDataWithServer(TimeSpan durationSinceLastSync)
         {
-            DateTime src = DateTime.UtcNow.Subtract(durationSinceLastSync);
+            DateTime cutoff = DateTime.UtcNow.Subtract(durationSinceLastSync);
 
-            if ((LastForegroundSyncUtc < src
-                && ApplicationPreferences.LastSuccessfullSync < src))
+            if ((LastForegroundSyncUtc < cutoff
+                && ApplicationPreferences.LastSuccessfullSync < cutoff))
             {
                 // Do not retry for at least xx minutes
                 LastForegroundSyncUtc = DateTime.UtcNow;
