@@ -90,13 +90,13 @@ namespace BralaVel
                                 leaveFinishDateTimeUtc: new DateTime(1753, 1, 1),
                                 jobcardsSinceUtc: JobContext.GetLastSyncDown(),
                                 jobinstancesSinceUtc: JobInstance.GetLastSyncDown(),
-                                syncCrmAuthentication: new Action<UserPublicInfo, Action<Exception>>(SQLiteDataController.User.UpdateLocal),
-                                syncClocks: new Action<ClockEntriesResponse, Action<Exception>>(ClockEntry.ProcessApiGetResponse),
-                                syncEmployees: new Action<EmployeesResponse, Action<Exception>>(Employee.ProcessApiGetResponse),
+                                syncCrmAuthentication: SQLiteDataController.User.UpdateLocal,
+                                syncClocks: ClockEntry.ProcessApiGetResponse,
+                                syncEmployees: Employee.ProcessApiGetResponse,
                                 syncBreaks: null,
                                 syncLeave: null,
-                                syncJobcards: new Action<JobCardsResponse, Action<Exception>>(JobContext.ProcessApiGetResponse),
-                                syncJobinstances: new Action<JobInstancesResponse, Action<Exception>>(JobInstance.ProcessApiGetResponse),
+                                syncJobcards: JobContext.ProcessApiGetResponse,
+                                syncJobinstances: JobInstance.ProcessApiGetResponse,
                                 completionSyncDelegate: null,
                                 bgwOrigin: null, reportProgress: false);
                         }
@@ -175,7 +175,7 @@ namespace BralaVel
                 RunOnUiThread(() =>
                 {
                     Google.Android.Material.Snackbar.Snackbar.Make(FindViewById(Resource.Id.action_bar_root), Resource.String.string_need_camera_permission, Snackbar.LengthIndefinite)
-                        .SetAction(Resource.String.string_ok, new Action<Android.Views.View>((obj) =>
+                        .SetAction(Resource.String.string_ok, (obj) =>
                         {
                             // Request code 0 is used here. No OnRequestPermissionsResult is
                             // overridden in this class, so the flow continues from OnResume.
@@ -184,7 +184,7 @@ namespace BralaVel
                             new[] { Android.Manifest.Permission.Camera },
                             0
                             );
-                        })).Show();
+                        }).Show();
                 });
             }
             else

@@ -184,9 +184,7 @@ namespace BralaVel {
 				// The camera fills only buffers that were queued with AddCallbackBuffer. Five
 				// buffers let frames keep arriving while one is being decoded.
 				for (uint i = 0; i < bufferCount; i++) {
-					using (var cameraBuffer = new FastJavaByteArray(bufferSize)) {
-						camera.AddCallbackBuffer(new FastJavaByteArray(bufferSize));
-					}
+					camera.AddCallbackBuffer(new FastJavaByteArray(bufferSize));
 				}
 
 				onCameraInitialised?.Invoke();

@@ -91,10 +91,6 @@ namespace InterceptCustomLocalized
 
                 InitServices();
             });
-
-
-            AesCryptoServiceProvider test = new AesCryptoServiceProvider();
-
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace BralaVel.Resources.Classes.AndroidActivity {
 		public void ExtendScreenIntoNotchArea() {
 			// API 28 added display cutout modes, and LayoutInDisplayCutoutMode is unavailable
 			// below that level.
-			if ((int)Build.VERSION.SdkInt >= 28) {
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.P) {
 				try {
 					RunOnUiThread(ExtendScreenIntoNotchArea_helper);
 				}

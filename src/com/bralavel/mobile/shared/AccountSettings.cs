@@ -168,10 +168,7 @@ namespace com.bralavel.mobile.shared
                 var tz = TimeZone;
                 if (tz != null)
                 {
-                    var _timeZone = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tz);
-                    var _timeZone2 = _timeZone.alignWithServerUtc();
-
-                    return _timeZone2;
+                    return TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, tz).alignWithServerUtc();
                 }
                 else
                     return DateTime.Now;

@@ -370,7 +370,7 @@ namespace com.bralavel.mobile.shared
 
                     // Registers only when forced or when the token differs from the last one
                     // saved.
-                    if (forceRegistrationUpdate || (ApplicationPreferences.DeviceFirebaseMessagingregistrationId != token.ToString()))
+                    if (forceRegistrationUpdate || (ApplicationPreferences.DeviceFirebaseMessagingregistrationId != token))
                     {
                         Guid accountGuid = AccountSettings.AccountGuid;
                         Guid userGuid = AccountSettings.UserGuid;
@@ -391,7 +391,7 @@ namespace com.bralavel.mobile.shared
                             hub.RegisterNativeAsync(token, tags).Wait();
                         }
 
-                        ApplicationPreferences.DeviceFirebaseMessagingregistrationId = token.ToString();
+                        ApplicationPreferences.DeviceFirebaseMessagingregistrationId = token;
                     }
                 }
                 catch (Exception ex)

@@ -322,7 +322,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             // Records an Out at the account's current time with zero units and zero coordinates,
             // on behalf of the current user.
             return ClockOut(Guid.NewGuid(), AccountSettings.AccountDateTime, DateTime.UtcNow.alignWithServerUtc(),
-                decimal.Zero, decimal.Zero, decimal.Zero, (long)Gps.GpsAccuracyPlaceholder(null, null), AccountSettings.UserGuid);
+                decimal.Zero, decimal.Zero, decimal.Zero, Gps.GpsAccuracyPlaceholder(null, null), AccountSettings.UserGuid);
         }
 
         public bool ClockOut(Guid _guid, DateTime _localTime, DateTime _utcTime,

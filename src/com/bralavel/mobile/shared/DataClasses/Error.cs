@@ -90,8 +90,7 @@ namespace com.bralavel.mobile.shared.DataClasses
             }
             set
             {
-                var propertiesJson = Newtonsoft.Json.JsonConvert.SerializeObject(value);
-                this._PropertiesJson = propertiesJson;
+                this._PropertiesJson = Newtonsoft.Json.JsonConvert.SerializeObject(value);
             }
         }
 

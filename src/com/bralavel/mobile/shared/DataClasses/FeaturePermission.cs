@@ -125,17 +125,13 @@ namespace com.bralavel.mobile.shared.DataClasses
             /// </summary>
             public static FeaturePermission GetPermission(List<FeaturePermission> permissions, DateTime localTime)
             {
-                FeaturePermission _return = null;
-
-                FeaturePermission theNow = permissions
+                var match = permissions
                     .Where(x => x.SpecificDate.Date == localTime.Date)
                     .Where(x => x.MinutesFromMidnight <= ((localTime.Hour * 60) + localTime.Minute))
                     .OrderByDescending(x => x.MinutesFromMidnight)
                     .FirstOrDefault();
-                
-                if (theNow != null) _return = theNow;
 
-                return _return;
+                return match;
             }
 
             /// <summary>

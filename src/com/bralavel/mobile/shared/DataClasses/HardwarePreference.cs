@@ -106,17 +106,13 @@ namespace com.bralavel.mobile.shared.DataClasses
             /// </summary>
             public static HardwarePreference GetPreference(List<HardwarePreference> preferences, DateTime localTime)
             {
-                HardwarePreference _return = null;
-
-                HardwarePreference theNow = preferences
+                var match = preferences
                     .Where(x => x.SpecificDate.Date == localTime.Date)   
                     .Where(x => x.MinutesFromMidnight <= ((localTime.Hour * 60) + localTime.Minute))
                     .OrderByDescending(x => x.MinutesFromMidnight)
                     .FirstOrDefault();
 
-                if (theNow != null) _return = theNow;
-
-                return _return;
+                return match;
             }
 
             /// <summary>

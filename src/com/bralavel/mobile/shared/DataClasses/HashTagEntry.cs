@@ -179,7 +179,6 @@ namespace com.bralavel.mobile.shared.DataClasses
             List<HashTagEntry> list = Find.All()
                 .Where(a => a.dateUtc < _olderThanUtc && a.isSynced == true)
                 .ToList()
-                .ToList()
                 ;
 
             foreach (HashTagEntry e in list)

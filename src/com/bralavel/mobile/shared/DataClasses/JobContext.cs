@@ -93,9 +93,9 @@ namespace com.bralavel.mobile.shared.DataClasses
 
         public static bool Update(JobContext jobContext)
         {
-            // The Int16 fields are widened to Int64 to match the field-by-field overload. That
-            // overload narrows them back.
-            return Update(jobContext._GUID, jobContext._AccountGuid, (Int64)jobContext._RecordStatus, (Int64)jobContext._ContextType, jobContext._Reference, jobContext._Name, jobContext._Description, jobContext._EnforceGps, jobContext._PromptJobCodes, jobContext._MeasureKpiData, jobContext._DefaultKpiGUID, jobContext._DefaultKpiTargetScore, jobContext._DefaultKpiTargetTolerance, jobContext._RequestCompletedUnits, jobContext._StartQrl, jobContext._StopQrl, jobContext._ParentContextGUID);
+            // The Int16 fields widen to the Int64 parameters of the field-by-field overload, which
+            // narrows them back.
+            return Update(jobContext._GUID, jobContext._AccountGuid, jobContext._RecordStatus, jobContext._ContextType, jobContext._Reference, jobContext._Name, jobContext._Description, jobContext._EnforceGps, jobContext._PromptJobCodes, jobContext._MeasureKpiData, jobContext._DefaultKpiGUID, jobContext._DefaultKpiTargetScore, jobContext._DefaultKpiTargetTolerance, jobContext._RequestCompletedUnits, jobContext._StartQrl, jobContext._StopQrl, jobContext._ParentContextGUID);
         }
 
         public static Boolean Insert(String _GUID, String _AccountGUID, Int64 _RecordStatus,
@@ -397,7 +397,7 @@ namespace com.bralavel.mobile.shared.DataClasses
                 // in parent links would never end.
                 do
                 {
-                    foreach (var item in cursor.activityCodes().Where(a => a.IsAvailable()).ToList().ToList())
+                    foreach (var item in cursor.activityCodes().Where(a => a.IsAvailable()).ToList())
                     {
                         if (availableActivityCodes.Where(a => a._GUID == item._GUID).Count() == 0)
                         {

@@ -373,8 +373,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 
             public static int CountAllLocalRunningJobs(string userAuthority)
             {
-                int r = DatabaseHelper.ExecuteScalar<int>("SELECT COUNT(*) FROM JobInstance WHERE _RecordStatus = 0 AND _FinishLocal < _StartLocal AND _OwnerGUID = ?", userAuthority);
-                return r;
+                return DatabaseHelper.ExecuteScalar<int>("SELECT COUNT(*) FROM JobInstance WHERE _RecordStatus = 0 AND _FinishLocal < _StartLocal AND _OwnerGUID = ?", userAuthority);
             }
 
             public static JobInstance ByGUID(string _Guid)

@@ -178,12 +178,12 @@ namespace com.bralavel.mobile.shared.Services
                 catch { }
             }
 
-            UpdateGpsOnClockEntryRecords(new Action(() =>
+            UpdateGpsOnClockEntryRecords(() =>
             {
                 com.mobile.api.ServerSync.SyncUp(true, false, TimeSpan.FromSeconds(15));
 
                 StopSelf();
-            }));
+            });
         }
 
         /// <summary>
