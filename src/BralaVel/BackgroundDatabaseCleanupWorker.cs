@@ -20,9 +20,9 @@ namespace BralaVel
         {
             try
             {
-                // Passes a window of 7 × 24 × 60 = 10080 minutes, one week, matching the schedule
-                // interval; the clean is not held back to off-peak hours.
-                DatabaseHelper.Vacuum(TimeSpan.FromMinutes(7 * (24 * 60)), runOffPeakOnly: false); // Be sure to reclaim unused space from database to help keep it lean.
+                // Passes the schedule interval, one week, as the window; the clean is not held back
+                // to off-peak hours.
+                DatabaseHelper.Vacuum(TimeSpan.FromMinutes(MinimumIntervalInMinutes), runOffPeakOnly: false); // Be sure to reclaim unused space from database to help keep it lean.
             }
             catch (Exception)
             {

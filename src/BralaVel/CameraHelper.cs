@@ -36,9 +36,9 @@ namespace BralaVel
                     Snackbar.Make (contextView, Resource.String.permission_camera_rationale, Snackbar.LengthIndefinite)
                         .SetAction (Resource.String.ok, delegate 
                         {
-                            // Request code 0 is used on both paths, so the result callback cannot
-                            // tell them apart.
-                            ActivityCompat.RequestPermissions (activity, new String[] { Manifest.Permission.Camera }, 0);
+                            // The same request code is used on both paths, so the result callback
+                            // cannot tell them apart.
+                            ActivityCompat.RequestPermissions (activity, new String[] { Manifest.Permission.Camera }, (int)Permissions.RequestedPermissionFlags.REQUEST_CAMERA);
                         })
                         .Show ();
                 });
@@ -46,7 +46,7 @@ namespace BralaVel
             else 
             {
                 // Camera permission has not been granted yet. Request it directly.
-                ActivityCompat.RequestPermissions (activity, new String[]{Manifest.Permission.Camera}, 0);
+                ActivityCompat.RequestPermissions (activity, new String[]{Manifest.Permission.Camera}, (int)Permissions.RequestedPermissionFlags.REQUEST_CAMERA);
             }
         }
 

@@ -177,12 +177,12 @@ namespace BralaVel
                     Google.Android.Material.Snackbar.Snackbar.Make(FindViewById(Resource.Id.action_bar_root), Resource.String.string_need_camera_permission, Snackbar.LengthIndefinite)
                         .SetAction(Resource.String.string_ok, (obj) =>
                         {
-                            // Request code 0 is used here. No OnRequestPermissionsResult is
-                            // overridden in this class, so the flow continues from OnResume.
+                            // No OnRequestPermissionsResult is overridden in this class, so the
+                            // flow continues from OnResume.
                             ActivityCompat.RequestPermissions(
                             this,
                             new[] { Android.Manifest.Permission.Camera },
-                            0
+                            (int)Permissions.RequestedPermissionFlags.REQUEST_CAMERA
                             );
                         }).Show();
                 });
@@ -192,7 +192,7 @@ namespace BralaVel
                 ActivityCompat.RequestPermissions(
                     this,
                     new[] { Android.Manifest.Permission.Camera },
-                    0
+                    (int)Permissions.RequestedPermissionFlags.REQUEST_CAMERA
                     );
             }
         }

@@ -220,7 +220,7 @@ namespace BralaVel
                         IntentFilter[] intentFilters = new IntentFilter[] { new IntentFilter(NfcAdapter.ActionTagDiscovered), new IntentFilter(NfcAdapter.ActionNdefDiscovered) };
                         // Only NDEF tags with the "app/mtc" MIME type pass the second filter.
                         // OnNewIntent accepts only that type.
-                        intentFilters[1].AddDataType("app/mtc");
+                        intentFilters[1].AddDataType(NfcHelper.ViewNfcMimeType);
 
                         nfcAdapter?.EnableForegroundDispatch(this, pendingIntent, intentFilters, null);
                     });
@@ -539,7 +539,7 @@ namespace BralaVel
             if (PackageManager.HasSystemFeature(PackageManager.FeatureNfc))
             {
                 var mimeType = intent.Type ?? string.Empty;
-                if ("app/mtc".Equals(mimeType))
+                if (NfcHelper.ViewNfcMimeType.Equals(mimeType))
                 {
                     try
                     {

@@ -124,7 +124,7 @@ namespace InterceptCustomLocalized
 
                     // The 30-minute interval is above WorkManager's 15-minute minimum for periodic
                     // work.
-                    PeriodicWorkRequest periodicWorkRequest = PeriodicWorkRequest.Builder.From<BralaVel.BackgroundDataRefreshWorker>(TimeSpan.FromMinutes(30)).Build();
+                    PeriodicWorkRequest periodicWorkRequest = PeriodicWorkRequest.Builder.From<BralaVel.BackgroundDataRefreshWorker>(TimeSpan.FromMinutes(BralaVel.BackgroundDataRefreshWorker.MinimumIntervalInMinutes)).Build();
                     // The unique name together with Keep makes repeated calls a no-op while work
                     // under that name is already enqueued.
                     workManager.EnqueueUniquePeriodicWork("BackgroundDataRefreshWorker", ExistingPeriodicWorkPolicy.Keep, periodicWorkRequest);

@@ -335,7 +335,7 @@ namespace com.bralavel.mobile.shared
             {
                 try
                 {
-                    return (RoleType)short.Parse(GetDepreciatedOrNew("UserRole", ((short)2).ToString()));
+                    return (RoleType)short.Parse(GetDepreciatedOrNew("UserRole", ((short)RoleType.TeamLeader).ToString()));
                 }
                 catch { return RoleType.TeamLeader; }
             }
@@ -487,7 +487,7 @@ namespace com.bralavel.mobile.shared
             {
                 try
                 {
-                    return (JobPolicyFlags)short.Parse(GetDepreciatedOrNew("DeviceJobsPolicy", ((short)0).ToString()));
+                    return (JobPolicyFlags)short.Parse(GetDepreciatedOrNew("DeviceJobsPolicy", ((short)JobPolicyFlags.AllowJobAllocationWithOptionForNone).ToString()));
                 }
                 catch (Exception ex) { ErrorLogging.SendError(ex, false); return JobPolicyFlags.AllowJobAllocationWithOptionForNone; }
             }

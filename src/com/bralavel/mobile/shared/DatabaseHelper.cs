@@ -133,7 +133,7 @@ namespace com.bralavel.mobile.shared
 
                   // A zero minimum with no peak check forces a compaction straight after the
                   // upgrade.
-                  Vacuum(TimeSpan.FromMinutes(0), runOffPeakOnly: false);
+                  Vacuum(TimeSpan.Zero, runOffPeakOnly: false);
               },
               onError: (ex) =>
               {

@@ -252,9 +252,9 @@ namespace com.bralavel.mobile.shared
                             case DataTypeFlags.pnClockEntry:
                                 PnClockEntryData pnClockEntryData = (PnClockEntryData)dataObj.data;
                                 com.bralavel.mobile.shared.DataClasses.ClockEntry oldEntry = com.bralavel.mobile.shared.DataClasses.ClockEntry.Find.ByGUID(pnClockEntryData.GUID.ToString());
-                                // A row whose local status is 60 never takes the in-place update
-                                // and always goes to InsertOrUpdate below.
-                                if (oldEntry != null && oldEntry._RecordStatus != 60)
+                                // A row whose local status is deleted never takes the in-place
+                                // update and always goes to InsertOrUpdate below.
+                                if (oldEntry != null && oldEntry._RecordStatus != (short)DatabaseHelper.Records.Status.deleted)
                                 {
                                     // An equal timestamp still applies, so a replayed payload
                                     // overwrites again. Rows with local changes not yet synced
@@ -277,8 +277,7 @@ namespace com.bralavel.mobile.shared
                                     break;
                                 }
 
-                                // Reached when there is no local row, or the local row has status
-                                // 60.
+                                // Reached when there is no local row, or the local row is deleted.
                                 com.bralavel.mobile.shared.DataClasses.ClockEntry.InsertOrUpdate(pnClockEntryData.GUID, (short)pnClockEntryData.RecordStatus, (int)pnClockEntryData.ClockAction, pnClockEntryData.ClockDateTime, DateTime.UtcNow, pnClockEntryData.EmployeeGUID, pnClockEntryData.ContextEntryGUID, pnClockEntryData.JobCodeGUID, pnClockEntryData.ClockAuthority, pnClockEntryData.ClockAuthority, pnClockEntryData.LastModifiedUtc, DateTime.UtcNow, 0, 0, 0, 0);
 
                                 break;

@@ -357,7 +357,7 @@ namespace com.bralavel.mobile.shared.DataClasses
 
 				// Out entries always store empty context and job code GUIDs. The job instance to
 				// refresh is therefore taken from the In that this Out follows.
-				if ((recentEntry != null) && (recentEntry._ContextEntryGUID != "00000000-0000-0000-0000-000000000000"))
+				if ((recentEntry != null) && (recentEntry._ContextEntryGUID != Guid.Empty.ToString()))
 				{
 					new Thread(() =>
 					{

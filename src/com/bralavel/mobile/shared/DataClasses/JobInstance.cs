@@ -298,8 +298,8 @@ namespace com.bralavel.mobile.shared.DataClasses
             newContext._AccountGuid = accountId.ToString();
             // These are fixed starting values for a context created on the device. Every flag is
             // stored as the text of a bool, so it must stay "True" or "False".
-            newContext._RecordStatus = 20;
-            newContext._ContextType = 0;
+            newContext._RecordStatus = (short)DatabaseHelper.Records.Status.pending;
+            newContext._ContextType = (short)JobContext.JobCardType.Project;
             newContext._Reference = "";
             newContext._Name = taskName;
             newContext._Description = taskDescription;
@@ -540,8 +540,8 @@ namespace com.bralavel.mobile.shared.DataClasses
             List<Employee> usersUnassigned = UnassignEmployees(mainUiThread, activityContext, employees, localFinishTime, utcFinishTime, userAuthority, accountEnforceGps, userEnforceGps, serverUtcOffsetInTicks);
 
             //Get job context & job card info before we alter this JobInstance
-            bool incenitviseContext = ji.jobContext()?._ContextType == (short)0 || ji.jobCard?.JobJobCardType == JobCardType.StaticContext;
-            bool includeJobInstance = !incenitviseContext;
+            bool incentiviseContext = ji.jobContext()?._ContextType == (short)JobContext.JobCardType.Project || ji.jobCard?.JobJobCardType == JobCardType.StaticContext;
+            bool includeJobInstance = !incentiviseContext;
 
             if (!includeJobInstance)
             {
@@ -656,11 +656,11 @@ namespace com.bralavel.mobile.shared.DataClasses
                     {
                         foreach (var item in results.ToList())
                         {
-                            // A row qualifies when it is finished, has status 60, or when
+                            // A row qualifies when it is finished, is deleted, or when
                             // unfinished rows are included as well. Even then, it is deleted only
                             // after it has been synced, so unsent work is never removed here.
                             if (item.localFinish > item.localStart //If the item has been marked as finished
-                                || item._RecordStatus == 60 //If the item has been deleted
+                                || item._RecordStatus == (short)DatabaseHelper.Records.Status.deleted //If the item has been deleted
                                 || includeUnfinishedInDeletion) //And we are flagging to delete unfinished jobs too
                             {
                                 //we are ok to delete it, if it has already been synced to the server

@@ -22,9 +22,7 @@ namespace com.bralavel.mobile.shared.AppSharedProperties.Common
             }
             internal static int TasksVisibleLocally()
             {
-                // The literal equals Key("TasksVisibleLocally"), so it must change together with
-                // the prefix.
-                return int.Parse(SharedProperty.GetValue("Common.DataCounterCache.TasksVisibleLocally", "0"));
+                return int.Parse(SharedProperty.GetValue(Key("TasksVisibleLocally"), "0"));
             }
         }
 

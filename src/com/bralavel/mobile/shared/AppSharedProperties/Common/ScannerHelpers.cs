@@ -49,9 +49,8 @@ namespace com.bralavel.mobile.shared.AppSharedProperties.Common
         {
             internal static ClockEntry.ClockAction ScannerIntent()
             {
-                // The default "10" is cast to ClockAction, so that numeric value must remain
-                // defined in the enum.
-                return (ClockEntry.ClockAction)Int32.Parse(SharedProperty.GetValue(Key("ScannerIntent"), "10".ToString()));
+                // The default is In, stored as its number like the setter below.
+                return (ClockEntry.ClockAction)Int32.Parse(SharedProperty.GetValue(Key("ScannerIntent"), ((Int32)ClockEntry.ClockAction.In).ToString()));
             }
             internal static Guid SelectedJobInstanceId()
             {

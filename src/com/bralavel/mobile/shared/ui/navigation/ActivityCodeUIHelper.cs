@@ -7,11 +7,11 @@ namespace com.bralavel.mobile.shared.ui.navigation
     static class ActivityCodeUIHelper
     {
         /// <summary>
-        /// Returns true only for scan intention 10 when at least one activity code is visible.
+        /// Returns true only for an In scan intention when at least one activity code is visible.
         /// </summary>
         internal static bool TryPrompt(Action<Action> invokeOnMainThread, Context activityContext, int scanIntention, DataClasses.Employee employee, Guid jobInstanceId, Action<List<DataClasses.ActivityCode>> overrideActivityPrompted = null)
         {
-            if (scanIntention == 10)
+            if (scanIntention == (int)DataClasses.ClockEntry.ClockAction.In)
             {
                 List<DataClasses.ActivityCode> mobileSelectableActivityCodes = null;
 
