@@ -61,7 +61,7 @@ namespace BralaVel
                     {
                         // This value is read but never used, so reading it only forces
                         // AccountSettings to initialize.
-                        var utcActualTicks = AccountSettings.localDateTimeOffsetFromServerUtc.Ticks;
+                        var serverOffsetTicks = AccountSettings.localDateTimeOffsetFromServerUtc.Ticks;
 
                         Guid key = ApplicationPreferences.AuthenticationKey;
 
