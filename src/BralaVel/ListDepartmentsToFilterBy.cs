@@ -28,7 +28,6 @@ namespace BralaVel
 		/// dictionary, so both views of the check state stay in step.
 		/// </summary>
 		private Dictionary<string, bool> departmentsChecked = new Dictionary<string, bool>();
-		private List<string> filteredDepartments = new List<string>();
         private DepartmentFragmentAdapter departmentsAdapter;
         // Counts the Refresh calls, so only the newest one's result is shown.
         private int refreshes;

@@ -27,7 +27,6 @@ namespace BralaVel
 		/// Guid.Empty is the key of the "Unassigned" pseudo job.
 		/// </summary>
 		private Dictionary<Guid, bool> jobsChecked = new Dictionary<Guid, bool>();
-		private List<JobInstance> filteredJobs = new List<JobInstance>();
         private bool showUnassigned;
         private ProjectFragmentAdapter jobInstancesAdapter;
         // Counts the Refresh calls, so only the newest one's result is shown.
